@@ -1,0 +1,30 @@
+using Ixviro.Common;
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel.DataAnnotations;
+
+namespace Ixviro.Models
+{
+    public class ReadingMode
+    {
+        public static ObservableCollection<ReadingModeEnum> ReadingList
+        {
+            get
+            {
+                ObservableCollection<ReadingModeEnum> Result = new ObservableCollection<ReadingModeEnum>();
+                GetEnumValues(out Result);
+                return Result;
+            }
+        }
+
+        static void GetEnumValues<T>(out ObservableCollection<T> target)
+        {
+            System.Reflection.FieldInfo[] fieldInfos;
+            Type type = (typeof(T));
+            target = new ObservableCollection<T>();
+            fieldInfos = type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+            foreach (System.Reflection.FieldInfo field in fieldInfos)
+                target.Add((T)Enum.Parse(type, field.Name, true));
+        }
+    }
+}

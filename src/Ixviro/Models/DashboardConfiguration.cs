@@ -1,0 +1,22 @@
+using Ixviro.Common;
+using Newtonsoft.Json;
+using System;
+
+namespace Ixviro.Models
+{
+    public class DashboardConfiguration
+    {
+        public GaugeRecord GaugeRecord { get; set; }
+        public PanelMode PanelMode { get; set; }
+        public byte[] BackgroundImage { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public string Version { get; set; }
+        public bool IsReadonly { get; set; }
+
+        public string SerializedObject()
+        {
+            return JsonSerializeClass.JsonSerialize(this);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ixviro.Controls
+{
+    /// <summary>
+    /// Interaction logic for DashboardEditControl.xaml
+    /// </summary>
+    public partial class DashboardEditControl : UserControl
+    {
+        public DashboardEditControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
