@@ -9,8 +9,6 @@ using System.Windows;
 using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.Connection;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Events.System;
-using Bluegiga.BLE.Responses.ATTClient;
 using Bluegiga.BLE.Responses.Connection;
 using Bluegiga.BLE.Responses.System;
 using Ixviro;

@@ -287,11 +287,11 @@ namespace Ixviro.ViewModels
 
         #region Other
 
-        private void od(Gauge gauge, bool p_ZeroValue)
+        private void changeZero(Gauge gauge, bool p_ZeroValue)
         {
             if (gauge.BLEDevice == null)
                 return;
-            var i = gauge.BLEDevice.BLEManager.bleDevices.IndexOf(gauge.BLEDevice);
+            var i = bleDevices.IndexOf(gauge.BLEDevice);
             if (i < bleDevices.Count)
                 switch (gauge.ReadingIndex)
                 {

@@ -587,7 +587,7 @@ namespace Windows_BLE
                 if (this._w10CapacityMax != value)
                 {
                     this._w10CapacityMax = value;
-                    this.OnPropertyChanged("w10Capacity");
+                    this.OnPropertyChanged("w10CapacityMax");
                 }
             }
         }
@@ -604,7 +604,7 @@ namespace Windows_BLE
                 if (this._w10CapacityMin != value)
                 {
                     this._w10CapacityMin = value;
-                    this.OnPropertyChanged("w10Capacity");
+                    this.OnPropertyChanged("w10CapacityMin");
                 }
             }
         }
@@ -623,7 +623,7 @@ namespace Windows_BLE
                 if ((this._w10CalibrationIntercept != value))
                 {
                     this._w10CalibrationIntercept = value;
-                    this.OnPropertyChanged("w10Calibration");
+                    this.OnPropertyChanged("w10CalibrationIntercept");
                 }
             }
         }
@@ -639,7 +639,7 @@ namespace Windows_BLE
                 if ((this._w10CalibrationFactor != value))
                 {
                     this._w10CalibrationFactor = value;
-                    this.OnPropertyChanged("w10Calibration");
+                    this.OnPropertyChanged("w10CalibrationFactor");
                 }
             }
         }
@@ -671,7 +671,7 @@ namespace Windows_BLE
                 if ((this._w12CalibrationIntercept != value))
                 {
                     this._w12CalibrationIntercept = value;
-                    this.OnPropertyChanged("w12Calibration");
+                    this.OnPropertyChanged("w12CalibrationIntercept");
                 }
             }
         }
@@ -687,7 +687,7 @@ namespace Windows_BLE
                 if ((this._w12CalibrationFactor != value))
                 {
                     this._w12CalibrationFactor = value;
-                    this.OnPropertyChanged("w12Calibration");
+                    this.OnPropertyChanged("w12CalibrationFactor");
                 }
             }
         }
@@ -719,7 +719,7 @@ namespace Windows_BLE
                 if ((this._blendicatorCalibrationIntercept != value))
                 {
                     this._blendicatorCalibrationIntercept = value;
-                    this.OnPropertyChanged("blendicatorCalibration");
+                    this.OnPropertyChanged("blendicatorCalibrationIntercept");
                 }
             }
         }
@@ -735,7 +735,7 @@ namespace Windows_BLE
                 if ((this._blendicatorCalibrationFactor != value))
                 {
                     this._blendicatorCalibrationFactor = value;
-                    this.OnPropertyChanged("blendicatorCalibration");
+                    this.OnPropertyChanged("blendicatorCalibrationFactor");
                 }
             }
         }
@@ -767,7 +767,7 @@ namespace Windows_BLE
                 if ((this._bpCalibrationFactor != value))
                 {
                     this._bpCalibrationFactor = value;
-                    this.OnPropertyChanged("bpCalibration");
+                    this.OnPropertyChanged("bpCalibrationFactor");
                 }
             }
         }
@@ -783,7 +783,7 @@ namespace Windows_BLE
                 if ((this._bpCalibrationIntercept != value))
                 {
                     this._bpCalibrationIntercept = value;
-                    this.OnPropertyChanged("bpCalibration");
+                    this.OnPropertyChanged("bpCalibrationIntercept");
                 }
             }
         }
@@ -799,7 +799,7 @@ namespace Windows_BLE
                 if ((this._bluepotCalibrationFactor != value))
                 {
                     this._bluepotCalibrationFactor = value;
-                    this.OnPropertyChanged("bluepotCalibration");
+                    this.OnPropertyChanged("bluepotCalibrationFactor");
                 }
             }
         }
@@ -815,7 +815,7 @@ namespace Windows_BLE
                 if ((this._bluepotCalibrationIntercept != value))
                 {
                     this._bluepotCalibrationIntercept = value;
-                    this.OnPropertyChanged("bluepotCalibration");
+                    this.OnPropertyChanged("bluepotCalibrationIntercept");
                 }
             }
         }

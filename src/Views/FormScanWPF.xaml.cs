@@ -90,7 +90,7 @@ namespace Ixviro.Views
                                                       {
                                                             foreach(var device in sys_list)
                                                             {
-                                                             MainViewModel.ExecuteCloseDeviceCommand(device, hideStopMsg:false, allowSave:false, enableLocking:true);
+                                                             MainViewModel.ExecuteCloseDeviceCommand(device, false, false, true);
                                                             }
 
                                                           WPFCustomMessageBox.CustomMessageBox.Show(selected + " is not a compatible device, please contact Ixviro for more information", "Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -2,7 +2,6 @@ using Bluegiga.BLE.Events.Connection;
 using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.GAP;
 using Bluegiga.BLE.Responses.Connection;
-using Bluegiga.BLE.Events.AttributeDatabase;
 using System;
 using System.Windows;
 using System.Collections.Generic;
@@ -11,11 +10,9 @@ using System.Text;
 using Ixviro.Common;
 using System.Linq;
 using Ixviro.SoftwareLog;
-using Ixviro.Class;
 using System.Windows.Media.TextFormatting;
 using System.Threading;
 using Bluegiga.BLE.Events;
-using Bluegiga.BLE.Responses.Attributes;
 
 namespace Windows_BLE
 {
@@ -23,16 +20,16 @@ namespace Windows_BLE
     {
         // event delegates and event callbacks (to notify whoever uses this class)
 
-        public delegate void AllDeviceConnectedHandler(int tag);
+        public delegate void AllDeviceConnectedHandler();
         public event AllDeviceConnectedHandler AllDeviceConnectedCallback;
 
-        public delegate void DeviceConnectedHandler(int tag, BLEDevice newDevice);
+        public delegate void DeviceConnectedHandler(int tag, int deviceIndex);
         public event DeviceConnectedHandler DeviceConnectionCallback;
 
-        public delegate void UpdateValueHandler(int tag, int deviceIndex);
+        public delegate void UpdateValueHandler(int tag, int deviceIndex, BLEDevice device);
         public event UpdateValueHandler UpdateValueCallback;
 
-        public delegate void DeviceDisconnectedHandler(int tag, int deviceIndex, int reason);
+        public delegate void DeviceDisconnectedHandler(int tag, int deviceIndex);
         public event DeviceDisconnectedHandler DeviceDisconnectCallback;
 
         public delegate void RSSIUpdatedHandler(int tag, int deviceIndex);
@@ -41,7 +38,7 @@ namespace Windows_BLE
         public delegate void BatteryUpdatedHandler(int tag, int deviceIndex);
         public event BatteryUpdatedHandler BatteryUpdatedCallback;
 
-        public delegate void ConnectionLimitUpdatedHandler(int tag, int connectionLimit);
+        public delegate void ConnectionLimitUpdatedHandler(int tag);
         public event ConnectionLimitUpdatedHandler ConnectionLimitUpdatedCallback;
 
         public delegate void BPDataLogRawDataUpdatedHandler(int tag, int deviceIndex);
@@ -53,7 +50,7 @@ namespace Windows_BLE
         public delegate void BPDataLogInfoUpdatedHandler(int tag, int deviceIndex);
         public event BPDataLogInfoUpdatedHandler BPDataLogInfoUpdatedCallback;
 
-        public delegate void CalculateFFTHandler(int tag, int deviceIndex, List<List<double>> rawData);
+        public delegate void CalculateFFTHandler(int tag, int deviceIndex);
         public event CalculateFFTHandler CalculateFFTCallback;
 
         public void BLEUpdateBattery(int deviceIndex)

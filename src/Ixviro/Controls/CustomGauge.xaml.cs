@@ -60,7 +60,7 @@ namespace Ixviro.Controls
             set
             {
                 SetValue(DialMaxProperty, value);
-                OnPropertyChanged("DialMin");
+                OnPropertyChanged("DialMax");
                 OnPropertyChanged("DialAngle");
                 OnPropertyChanged("DialRightValue");
                 OnPropertyChanged("DialLeftValue");

@@ -1,12 +1,8 @@
-using DevExpress.Xpf.Grid;
 using Ixviro.Common;
-using Ixviro.ConfigurationManger;
 using Ixviro.Helpers;
-using Ixviro.LicenseManager;
 using Ixviro.Models;
 using Ixviro.Properties;
 using Ixviro.SoftwareLog;
-using Ixviro.ViewModels.Arguments;
 using Ixviro.Views;
 using Windows_BLE;
 using System;
@@ -18,7 +14,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Firebase.Auth;
 using System.Security.Principal;
 using System.Reflection;
 

@@ -22,12 +22,10 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices.ComTypes;
 using Newtonsoft.Json;
-using Firebase.Auth;
 using Firebase.Database;
 using Firebase.Database.Query;
 using Ixviro.Common;
 using Ixviro.Helpers;
-using Ixviro.Interfaces;
 using Ixviro.Models;
 using Ixviro.Views;
 using Windows_BLE;
@@ -35,22 +33,17 @@ using WindowsInput;
 using WindowsInput.Native;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using Ixviro.Models.Tree;
-using QLicenseAPI.Tools;
 using System.Net.Http.Headers;
 using System.Windows.Media.Effects;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using Ixviro.Windows;
 using WPFCustomMessageBox;
 using static Ixviro.Common.Globals;
 using FontAwesome.WPF;
 using Cryptlex;
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Stripe;
 using System.Windows.Media.TextFormatting;
-using Windows_BLE.Gap;
 using MessageBox = WPFCustomMessageBox.CustomMessageBox;
 using MsgBoxButton = System.Windows.MessageBoxButton;
 using MsgBoxImage = System.Windows.MessageBoxImage;
@@ -86,10 +79,7 @@ using TextAlignment = System.Windows.TextAlignment;
 using Timer = System.Threading.Timer;
 using DevExpress.Xpf.Charts;
 using Ixviro.SoftwareLog;
-using Ixviro.Services;
 using Application = System.Windows.Application;
-using Bluegiga.BLE.Responses.ATTClient;
-using Windows_BLE.Utility;
 
 namespace Ixviro.ViewModels
 {
@@ -661,7 +651,7 @@ namespace Ixviro.ViewModels
                 }
                 foreach (BLEDevice bleDevice in bleDevices.ToList())
                 {
-                    ExecuteCloseDeviceCommand(bleDevice, closeDongles:false, showConfirmation: false, disconnectFirebaseDevice: true);
+                    ExecuteCloseDeviceCommand(bleDevice, false, false, true);
                 }
             }
             catch (Exception ex)

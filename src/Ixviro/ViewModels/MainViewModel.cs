@@ -881,7 +881,7 @@ namespace Ixviro.ViewModels
                 {
                     _SelectedGaugeRecord = value;
                     OnPropertyChanged("SelectedGaugeRecord");
-                    OnPropertyChanged("IsGaugeRecordelected");
+                    OnPropertyChanged("IsGaugeRecordSelected");
                 }
             }
         }

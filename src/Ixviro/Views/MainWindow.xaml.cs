@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using WebCameraControl;
 using System.Drawing.Imaging;
 using Ixviro.Common;
 using System.Windows.Automation.Peers;
@@ -17,23 +16,13 @@ using System.Windows.Threading;
 using Gauge = Ixviro.Models.Gauge;
 using Ixviro.Helpers;
 using DevExpress;
-using DevExpress.Charts;
-using System.Windows.Interactivity;
-using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.Gauges;
-using DevExpress.Xpf.Gauges.Navigation;
-using DevExpress.Xpf.Gauges.Core.Drawing;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using System.ComponentModel;
 using WPFCustomMessageBox;
-using SimpleCSV;
-using DevExpress.Xpf.Charts.Native;
-using static DevExpress.Utils.About.AboutHelper;
 using Error = WPFCustomMessageBox.CustomMessageBox;
 using System.Windows.Media.Effects;
-using DevExpress.CodeParser;
 using System.Net.NetworkInformation;
 using Ixviro.Controls;
 using MessageBox = WPFCustomMessageBox.CustomMessageBox;
@@ -460,5 +449,9 @@ namespace Ixviro
             }
             gauge.ZIndex = Globals.MainViewModel.GaugeRecord.Gauges.Count;
         }
+
+        private void MeasurementTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => (this.DataContext as MainViewModel).MeasurementTreeSelection = e.NewValue;
+
+        private void GaugeSource_SelectionChanged(object sender, SelectionChangedEventArgs e) => (this.DataContext as MainViewModel)?.GaugeSourceChangedCommand.Execute(null);
     }
 }

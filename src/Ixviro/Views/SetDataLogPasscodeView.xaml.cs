@@ -6,14 +6,10 @@ using System.ComponentModel;
 using Ixviro.Models;
 
 using Ixviro.Common;
-using DevExpress.Utils.Drawing;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Input;
 
-using DevExpress.Xpf.DXBinding;
-using DevExpress.Xpf.Core;
-using DevExpress.Internal;
 
 namespace Ixviro.Views
 {
@@ -200,5 +196,9 @@ namespace Ixviro.Views
         {
             e.Handled = Ixviro.Common.Globals.NumberRegex.IsMatch(e.Text);
         }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => EnteredPassword = ((PasswordBox)sender).Password;
+
+        private void ConfirmPasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => ConfirmPassword = ((PasswordBox)sender).Password;
     }
 }

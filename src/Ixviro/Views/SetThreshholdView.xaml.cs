@@ -8,14 +8,10 @@ using System.ComponentModel;
 using Ixviro.Models;
 
 using Ixviro.Common;
-using DevExpress.Utils.Drawing;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Input;
 
-using DevExpress.Xpf.DXBinding;
-using DevExpress.Xpf.Core;
-using DevExpress.Internal;
 
 namespace Ixviro.Views
 {

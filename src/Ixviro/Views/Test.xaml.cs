@@ -6,11 +6,9 @@ using System.Windows.Controls;
 
 using Ixviro.Models;
 using Ixviro.Common;
-using DevExpress.Utils.Drawing;
 using System.Windows.Threading;
 using System.Windows.Interop;
 
-using DevExpress.Xpf.DXBinding;
 
 namespace Ixviro.Views
 {

@@ -148,7 +148,7 @@ namespace Ixviro.Views
                 if (_WorkingModeList != value)
                 {
                     _WorkingModeList = value;
-                    this.OnPropertyChanged("WorkingMode1List");
+                    this.OnPropertyChanged("WorkingModeList");
                 }
             }
             get
@@ -164,7 +164,7 @@ namespace Ixviro.Views
                 if (_DataRequestList != value)
                 {
                     _DataRequestList = value;
-                    this.OnPropertyChanged("DataRequest1List");
+                    this.OnPropertyChanged("DataRequestList");
                 }
             }
             get
@@ -180,7 +180,7 @@ namespace Ixviro.Views
                 if (_EncoderTypeList != value)
                 {
                     _EncoderTypeList = value;
-                    this.OnPropertyChanged("EncoderType1List");
+                    this.OnPropertyChanged("EncoderTypeList");
                 }
             }
             get
@@ -196,7 +196,7 @@ namespace Ixviro.Views
                 if (_ResolutionList != value)
                 {
                     _ResolutionList = value;
-                    this.OnPropertyChanged("Resolution1List");
+                    this.OnPropertyChanged("ResolutionList");
                 }
             }
             get
@@ -212,7 +212,7 @@ namespace Ixviro.Views
                 if (_ThermoTypeList != value)
                 {
                     _ThermoTypeList = value;
-                    this.OnPropertyChanged("ThermoType1List");
+                    this.OnPropertyChanged("ThermoTypeList");
                 }
             }
             get
@@ -228,7 +228,7 @@ namespace Ixviro.Views
                 if (_SamplingRateList != value)
                 {
                     _SamplingRateList = value;
-                    this.OnPropertyChanged("Resolution1List");
+                    this.OnPropertyChanged("SamplingRateList");
                 }
             }
             get
@@ -244,7 +244,7 @@ namespace Ixviro.Views
                 if (_DataLengthList != value)
                 {
                     _DataLengthList = value;
-                    this.OnPropertyChanged("Resolution1List");
+                    this.OnPropertyChanged("DataLengthList");
                 }
             }
             get

@@ -1,4 +1,4 @@
-using Ixviro.Common.Globals;
+using Ixviro.Common;
 using Ixviro.Properties;
 using Ixviro.Views;
 using System.Diagnostics;

@@ -1,13 +1,9 @@
 using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.Connection;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Events.System;
-using Bluegiga.BLE.Responses.ATTClient;
 using Bluegiga.BLE.Responses.Connection;
-using Bluegiga.BLE.Responses.GAP;
 using Bluegiga.BLE.Responses.System;
 using Ixviro.Common;
-using Ixviro.Gaugelib;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using System;

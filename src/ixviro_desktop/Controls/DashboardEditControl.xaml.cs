@@ -6,7 +6,7 @@ namespace Ixviro.Controls
     /// <summary>
     /// Interaction logic for DashboardEditControl.xaml
     /// </summary>
-    public partial class DashboardEditControl : UserControl
+    public partial class DashboardEditControl : Window
     {
         public DashboardEditControl()
         {

@@ -139,7 +139,7 @@ namespace Ixviro.ViewModels
             BLEManager BLEManager = GetBLEManagerByTag(ManagerTag);
             BLEDevice BLEDevice = BLEManager.bleDevices[DeviceIndex];
 
-            if (BLEDevice.deviceModel.Contains("BP2-"))
+            if (BLEDevice.deviceModel.Contains("BP2-") || BLEDevice.deviceModel.Contains("BPLR"))
             {
                 DataLogs = BLEDevice.GetDataLog();
             }

@@ -1,5 +1,4 @@
 using Ixviro.Common;
-using Ixviro.Gages;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;

@@ -1,9 +1,6 @@
 using Bluegiga.BLE;
 using Bluegiga.BLE.Events.ATTClient;
-using Bluegiga.BLE.Events.ConnectionStatus;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Responses.ATTClient;
-using Bluegiga.BLE.Responses.GAP;
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
@@ -759,7 +756,7 @@ namespace Windows_BLE
                                             int remainings = logLength % segLength;
                                             byte[] byteArrayTemp0 = new byte[2] { e.value[0], e.value[1] };
                                             Int16 packageIndex = BitConverter.ToInt16(byteArrayTemp0, 0);
-                                            if (tempDevice.bpLogRawData.Count < logLength)
+                                            if (tempDevice.bmdLogRawData.Count < logLength)
                                             {
                                                 if (packageIndex < records)
                                                 {

@@ -17,7 +17,7 @@ namespace Ixviro.Common
         /// Calls when some property of model has value changed.
         /// </summary>
         /// <param name="name">property name</param>
-        protected void OnPropertyChanged(string name)
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)

@@ -11,7 +11,7 @@ namespace Ixviro.SoftwareLog
     public static class HandleException
     {
         #region Common exception handler
-        public static void FoundException(Exception p_EX, string p_ViewModel, string p_Method, bool p_ShowMessageBox = true, bool p_LogError = true)
+        public static void FoundException(this Exception p_EX, string p_ViewModel, string p_Method, bool p_ShowMessageBox = true, bool p_LogError = true)
         {
             try
             {
