@@ -529,6 +529,7 @@ namespace Windows_BLE
                 addressList = new List<string>();
                 deviceNameList = new ObservableCollection<ScanedDevice>();
                 addressTypeList = new List<byte>();
+                loadCellList = new List<bool>();
                 
                 var cmdSetScanParameters = bglib.BLECommandGAPSetScanParameters(200, 200, 1);
                 SendCommandToBGLib(port, cmdSetScanParameters);

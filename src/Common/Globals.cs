@@ -1,15 +1,11 @@
-using DeviceId;
 using Ixviro.Common.MyExtensions;
 using Ixviro.Models;
-using Ixviro.SoftwareLog;
 using Ixviro.ViewModels;
 using Microsoft.Win32;
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Media;
 using Windows_BLE;
@@ -85,20 +81,7 @@ namespace Ixviro.Common
 
         public static string GetDeviceId()
         {
-            try
-            {
-                return new DeviceIdBuilder()
-                    .AddMachineName()
-                    .AddMacAddress(false, false)
-                    .AddProcessorId()
-                    .AddMotherboardSerialNumber()
-                    .ToString();
-            }
-            catch (Exception ex)
-            {
-                ex.FoundException(MethodBase.GetCurrentMethod().DeclaringType.FullName, new StackTrace().GetFrame(0).GetMethod().Name);
-                return null;
-            }
+            return Guid.NewGuid().ToString();
         }
 
         public static float RandomFloat(int p_Min, int p_Max)

@@ -563,6 +563,7 @@ namespace Ixviro.ViewModels
                     LastReading = gauge.LastReading,
                     GaugeMode = gauge.GaugeMode,
                     UpperRange = gauge.UpperRange,
+                    LowerRange = gauge.LowerRange,
                     PeakHoldMode = gauge.PeakHoldMode,
                     GaugeDetailsCount = gauge.GaugeDetailsCount,
                     DeviceName = gauge.DeviceName,

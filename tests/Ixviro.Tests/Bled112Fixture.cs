@@ -106,6 +106,7 @@ namespace Ixviro.Tests
             if (!Manager.addressList.Contains(address)) // as a scan fills its lists
             {
                 Manager.addressList.Add(address);
+                Manager.loadCellList.Add(false);
                 typeof(BLEManager).GetMethod("deviceListAddCallback", Private).Invoke(Manager, new object[] { name });
                 Manager.addressTypeList.Add(0);
             }

@@ -96,7 +96,7 @@ namespace Ixviro.Tests
 
             ViewModelSupport.Call(main, "ExportRealtime");
 
-            Assert.Equal(new[] { "Live 1.25 3", "High 2 4", "Low -1 4", "Span 3 4", "Plain 0 4" }, Readings(Received()));
+            Assert.Equal(new[] { "Live 1.25 3", "High 2 4", "Low -1 4", "Span 3 4", "Plain 1.25 4" }, Readings(Received()));
         }
 
         [Fact]

@@ -449,7 +449,10 @@ namespace Ixviro.ViewModels
                     }
                     Machine machine = (measurementTreeSelection as Machine);
                     machine.Delete();
-                    SelectedPlant.Machines.Remove(machine);
+                    foreach (Plant plant in Plants)
+                    {
+                        plant.Machines.Remove(machine);
+                    }
                 }
                 else if(measurementTreeSelection is GaugeRecord)
                 {

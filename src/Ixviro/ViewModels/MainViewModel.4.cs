@@ -400,6 +400,7 @@ namespace Ixviro.ViewModels
 
                                         switch (gauge.PeakHoldMode)
                                         {
+                                            case PeakHoldMode.Real:
                                             case PeakHoldMode.None:
                                                 recordedValue = gauge.LastReading;
                                                 break;

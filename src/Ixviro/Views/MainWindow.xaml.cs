@@ -108,7 +108,11 @@ namespace Ixviro
         {
             MainViewModel viewModel = new MainViewModel();
             this.DataContext = viewModel;
-            viewModel.GaugeRecord = GaugeRecord.LoadBackup();
+            GaugeRecord backup = GaugeRecord.LoadBackup();
+            if (backup != null && backup.Gauges.Any() && (!viewModel.Settings.PromptForBackupRestore || MessageBox.Show("Restore the panels and readings of the last session?", "Restore backup", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes))
+            {
+                viewModel.GaugeRecord = backup;
+            }
             if (viewModel.GaugeRecord == null)
             {
                 viewModel.GaugeRecord = new GaugeRecord();

@@ -473,6 +473,7 @@ namespace Windows_BLE
                             if (enableFilter)
                             {
                                 addressList.Add(address);
+                                loadCellList.Add(newScanResponse.UUID.SequenceEqual(CrosbyDataServiceUUID));
                                 Application.Current.Dispatcher.Invoke(
                           DispatcherPriority.Normal,
                           new Action(

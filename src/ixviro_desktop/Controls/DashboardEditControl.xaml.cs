@@ -11,6 +11,7 @@ namespace Ixviro.Controls
         public DashboardEditControl()
         {
             InitializeComponent();
+            Closing += (sender, e) => { e.Cancel = true; Hide(); };
         }
     }
 }
