@@ -5,7 +5,7 @@ namespace Ixviro.Common
     public enum ReadingIndexEnum { Zero, One }
     public enum GaugeMode { Digital }
     public enum AspectRatio { OneByOne, TwoByOne, ThreeByOne }
-    public enum PanelMode { Freeform, Aligned }
+    public enum PanelMode { Aligned, Freeform }
     public enum RecordingMode { Continuous, Single }
     public enum TabInNew { Main, DataSaving, EditMeasurements, RecordingPlot, StaticPlot }
     public enum MeasurementMode { New, Edit }

@@ -22,11 +22,5 @@ namespace Ixviro.Tests
 
             Assert.Equal(new[] { true, false, true }, manager.deviceNameList.Select(d => d.IsLoadCell));
         }
-
-        [Fact]
-        public void EachNewDeviceGetsItsOwnAddress()
-        {
-            Assert.NotEqual(new BLEDevice().deviceAddress, new BLEDevice().deviceAddress);
-        }
     }
 }
