@@ -214,6 +214,7 @@ namespace Ixviro.Controls
         private void MouseMove(object sender, MouseEventArgs e)
         {
             if (!ControlIsDashboardEditable) return;
+            if (!ControlGauge.IsCustomPanel) return;
             if (MovingObject != null)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
