@@ -291,6 +291,9 @@ namespace Ixviro.Controls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
 
+            var diagram = (DevExpress.Xpf.Charts.XYDiagram2D)chHourlySale.Diagram;
+            diagram.AxisX.ActualVisualRange.SetAuto();
+            diagram.AxisY.ActualVisualRange.SetAuto();
 
         }
 
@@ -315,9 +318,13 @@ namespace Ixviro.Controls
             }
         }
 
-        private void ShowLines_Checked(object sender, RoutedEventArgs e) { }
+        private void ShowLines_Checked(object sender, RoutedEventArgs e)
+        {
+            lineSeries.Visible = showLines.IsChecked == true || showBoth.IsChecked == true;
+            pointSeries.Visible = showPoints.IsChecked == true || showBoth.IsChecked == true;
+        }
 
-        private void ShowLines_Unchecked(object sender, RoutedEventArgs e) { }
+        private void ShowLines_Unchecked(object sender, RoutedEventArgs e) { ShowLines_Checked(sender, e); }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e) { }
     }

@@ -31,8 +31,14 @@ namespace Ixviro.ViewModels
                 {
                     _SelectedHelpChapter = value;
                     OnPropertyChanged("SelectedHelpChapter");
+                    OnPropertyChanged("SelectedHelpDocument");
                 }
             }
+        }
+
+        public System.Windows.Documents.FixedDocumentSequence SelectedHelpDocument
+        {
+            get { return new System.Windows.Xps.Packaging.XpsDocument(SelectedHelpChapter.Content, System.IO.FileAccess.Read).GetFixedDocumentSequence(); }
         }
 
         private ObservableCollection<HelpChapter> CompleteHelpChapters

@@ -258,6 +258,19 @@ namespace Ixviro.ViewModels
             }
         }
 
+        private RelayCommand _SignupCardCommand;
+        public ICommand SignupCardCommand
+        {
+            get
+            {
+                if (this._SignupCardCommand == null)
+                {
+                    this._SignupCardCommand = new RelayCommand(p => this.ExecuteSignupCardCommand(p));
+                }
+                return this._SignupCardCommand;
+            }
+        }
+
         private RelayCommand _ActivateLicenseCommand;
         public ICommand ActivateLicenseCommand
         {
@@ -268,6 +281,19 @@ namespace Ixviro.ViewModels
                     this._ActivateLicenseCommand = new RelayCommand(p => this.ExecuteActivateLicenseCommand(p));
                 }
                 return this._ActivateLicenseCommand;
+            }
+        }
+
+        private RelayCommand _ActivateLicenseLoginCommand;
+        public ICommand ActivateLicenseLoginCommand
+        {
+            get
+            {
+                if (this._ActivateLicenseLoginCommand == null)
+                {
+                    this._ActivateLicenseLoginCommand = new RelayCommand(p => this.ExecuteActivateLicenseLoginCommand(p));
+                }
+                return this._ActivateLicenseLoginCommand;
             }
         }
 
@@ -573,6 +599,21 @@ namespace Ixviro.ViewModels
             {
                 WPFCustomMessageBox.CustomMessageBox.Show(ex.Message, "Alert!", MessageBoxButton.OK, MessageBoxImage.Warning);
                 ex.FoundException(MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name, false, true);
+            }
+        }
+
+        private void ExecuteSignupCardCommand(object p)
+        {
+            new SignupView().ShowDialog();
+        }
+
+        private void ExecuteActivateLicenseLoginCommand(object p)
+        {
+            var activateLicenseView = new ActivateLicenseView();
+            activateLicenseView.ShowDialog();
+            if (activateLicenseView.IsSaved)
+            {
+                ValidateLicense();
             }
         }
 
