@@ -126,27 +126,110 @@ namespace Ixviro.Common
             return p_Device.deviceModel.Equals("WiMER1") || IsModel(p_Device, "BlueDial", "BDLT-302", "WLRF", "WiMER1-", "WiMER2", "WiMER9", "WiMER12", "WTI002", "BDLT-1", "BDLT-2", "5600", "Colt", "WiMER3", "WiMER5", "BP2-", "BPLR", "WiMER10");
         }
 
-        public static bool IsWorkingModeListVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER2"); }
-        public static bool IsDataRequestListVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER2"); }
-        public static bool IsResolutionListVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER3"); }
-        public static bool IsEncoderTypeListVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER5"); }
-        public static bool IsResolutionTextVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER5"); }
-        public static bool IsSensitivityTextVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER9"); }
-        public static bool IsCapacityTextVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER9"); }
-        public static bool IsW10CalibrationVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER10"); }
-        public static bool IsW10CapacityVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER10"); }
-        public static bool IsUnitTextVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER10"); }
-        public static bool IsSensorTypeVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER10"); }
-        public static bool IsThermoTypeListVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER12"); }
-        public static bool IsW12CalibrationVisible(BLEDevice p_Device) { return IsModel(p_Device, "WiMER12"); }
-        public static bool IsCalibrationVisible(BLEDevice p_Device) { return IsModel(p_Device, "BP2-", "BPLR"); }
-        public static bool IsBlendicatorCalibrationVisible(BLEDevice p_Device) { return IsModel(p_Device, "WTI002"); }
-        public static bool IsCosAngleTextVisible(BLEDevice p_Device) { return IsModel(p_Device, "WTI002"); }
-        public static bool IsDigiPasAxisVisible(BLEDevice p_Device) { return IsModel(p_Device, "DWL1500XY"); }
-        public static bool IsLaserVisible(BLEDevice p_Device) { return p_Device.deviceType == 4; }
-        public static bool IsSamplingRateListVisible(BLEDevice p_Device) { return p_Device.deviceType == 7; }
-        public static bool IsDataLengthListVisible(BLEDevice p_Device) { return p_Device.deviceType == 7; }
-        public static bool IsVibeSense2CalibrationVisible(BLEDevice p_Device) { return IsModel(p_Device, "VibeSense2"); }
+        public static bool IsWorkingModeListVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER2");
+        }
+
+        public static bool IsDataRequestListVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER2");
+        }
+
+        public static bool IsResolutionListVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER3");
+        }
+
+        public static bool IsEncoderTypeListVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER5");
+        }
+
+        public static bool IsResolutionTextVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER5");
+        }
+
+        public static bool IsSensitivityTextVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER9");
+        }
+
+        public static bool IsCapacityTextVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER9");
+        }
+
+        public static bool IsW10CalibrationVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER10");
+        }
+
+        public static bool IsW10CapacityVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER10");
+        }
+
+        public static bool IsUnitTextVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER10");
+        }
+
+        public static bool IsSensorTypeVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER10");
+        }
+
+        public static bool IsThermoTypeListVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER12");
+        }
+
+        public static bool IsW12CalibrationVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WiMER12");
+        }
+
+        public static bool IsCalibrationVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "BP2-", "BPLR");
+        }
+
+        public static bool IsBlendicatorCalibrationVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WTI002");
+        }
+
+        public static bool IsCosAngleTextVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "WTI002");
+        }
+
+        public static bool IsDigiPasAxisVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "DWL1500XY");
+        }
+
+        public static bool IsLaserVisible(BLEDevice p_Device)
+        {
+            return p_Device.deviceType == 4;
+        }
+
+        public static bool IsSamplingRateListVisible(BLEDevice p_Device)
+        {
+            return p_Device.deviceType == 7;
+        }
+
+        public static bool IsDataLengthListVisible(BLEDevice p_Device)
+        {
+            return p_Device.deviceType == 7;
+        }
+
+        public static bool IsVibeSense2CalibrationVisible(BLEDevice p_Device)
+        {
+            return IsModel(p_Device, "VibeSense2");
+        }
         #endregion
     }
 }

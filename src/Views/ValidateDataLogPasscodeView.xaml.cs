@@ -163,6 +163,9 @@ namespace Ixviro.Views
             e.Handled = Globals.NumberRegex.IsMatch(e.Text);
         }
 
-        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => EnteredPassword = ((PasswordBox)sender).Password;
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            EnteredPassword = ((PasswordBox)sender).Password;
+        }
     }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
-using Ixviro.Common;
+using Ixviro.ViewModels;
 using Windows_BLE;
 using Xunit;
 
@@ -143,23 +145,22 @@ namespace Ixviro.Tests
         public void DataLogIsDownloadedAndDecoded(int sensor, string name, int count, double first, double step)
         {
             int index = dongle.Connect(sensor, name);
-            List<DataLogReading> log = null;
-            BLEManager.BPDataLogRawDataUpdatedHandler handler = (tag, i) =>
-            {
-                var device = Manager.bleDevices[i];
-                log = device.deviceModel.Contains("BP2-") || device.deviceModel.Contains("BPLR") ? device.GetDataLog() : device.GetBMDDataLog();
-            };
+            // as ExecuteShowDataLogReadingsCommand does: the main view model decodes the downloaded log
+            var main = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            main.bleManagers = new ObservableCollection<BLEManager> { Manager };
+            var handler = (BLEManager.BPDataLogRawDataUpdatedHandler)Delegate.CreateDelegate(typeof(BLEManager.BPDataLogRawDataUpdatedHandler), main, "BLEManager_BPDataLogRawDataUpdatedCallback");
             Manager.BPDataLogRawDataUpdatedCallback += handler;
             try
             {
                 Manager.BPLogResetRawDataList(index);
                 Manager.BPLogRequestData(index);
-                Bled112Fixture.Wait(() => log != null, "data log");
+                Bled112Fixture.Wait(() => main.DataLogs != null, "data log");
             }
             finally
             {
                 Manager.BPDataLogRawDataUpdatedCallback -= handler;
             }
+            var log = main.DataLogs;
             Assert.Equal(count, log.Count);
             for (int i = 0; i < count; i++)
             {

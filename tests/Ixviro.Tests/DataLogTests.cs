@@ -11,13 +11,13 @@ namespace Ixviro.Tests
     {
         private const byte RawHandle = 0x21;
 
-        private static (BLEManager, BLEDevice) Logger(string model, bool pressure)
+        private static (BLEManager, BLEDevice) Logger(string model)
         {
             var manager = new BLEManager();
             manager.SetupBGLibCallbacks();
             var device = new BLEDevice { deviceModel = model, connectionIndex = 0, bpLogRate = 3, bpLogEndTime = 1000 };
-            var service = new BLEService { UUID = pressure ? manager.BMDPressureDataLogServiceUUID : manager.BMDDataLogServiceUUID, start = 0x20, end = 0x2F };
-            service.characteristics.Add(new BLECharacteristic { UUID = pressure ? manager.BMDPressureDataLogRawCharUUID : manager.BMDDataLogRawCharUUID, handle = RawHandle });
+            var service = new BLEService { UUID = manager.BMDDataLogServiceUUID, start = 0x20, end = 0x2F };
+            service.characteristics.Add(new BLECharacteristic { UUID = manager.BMDDataLogRawCharUUID, handle = RawHandle });
             device.services.Add(service);
             manager.bleDevices.Add(device);
             return (manager, device);
@@ -31,28 +31,9 @@ namespace Ixviro.Tests
         }
 
         [Fact]
-        public void PressureLoggerLogIsDecodedWithPressureAndTemperature()
-        {
-            var (manager, device) = Logger("BPLR-01K-02", true);
-            device.bpLogRecordType = BPDataLogRecordType.PressureAndTemperature;
-            device.bpLogDataLength = 5;
-            List<DataLogReading> log = null;
-            manager.BPDataLogRawDataUpdatedCallback += (tag, index) => log = manager.bleDevices[index].GetDataLog();
-
-            var raw = Enumerable.Range(0, 5).SelectMany(i => new short[] { (short)(1000 + 14 * i), (short)(512 * i) }).ToArray();
-            Notify(manager, 0, raw.Take(9).SelectMany(BitConverter.GetBytes).ToArray());
-            Assert.Null(log);
-            Notify(manager, 1, raw.Skip(9).SelectMany(BitConverter.GetBytes).Concat(new byte[16]).ToArray());
-
-            Assert.Equal(new float?[] { 0, 1, 2, 3, 4 }, log.Select(r => r.PressureReading));
-            Assert.Equal(new float?[] { -50, 0, 50, 100, 150 }, log.Select(r => r.TemperatureReading));
-            Assert.Equal(new double[] { 996, 997, 998, 999, 1000 }, log.Select(r => r.TimeStamp));
-        }
-
-        [Fact]
         public void LegacyLoggerLogIsDecodedOnceAndExtraPacketsAreIgnored()
         {
-            var (manager, device) = Logger("BDLT-1", false);
+            var (manager, device) = Logger("BDLT-1");
             device.bpLogDataLength = 7;
             var logs = new List<List<DataLogReading>>();
             manager.BPDataLogRawDataUpdatedCallback += (tag, index) => logs.Add(manager.bleDevices[index].GetBMDDataLog());

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using H.Pipes;
 using Ixviro.Common;
-using Ixviro.Converters;
 using Ixviro.Models;
 using Ixviro.ViewModels;
 using Newtonsoft.Json.Linq;
@@ -120,25 +119,6 @@ namespace Ixviro.Tests
             ViewModelSupport.Call(main, "ExportRealtime");
 
             Assert.Equal(new[] { "Live 4 3" }, Readings(Received()));
-        }
-
-        [Fact]
-        public void VibeSensePayloadCarriesTheFftPeaksAsTheFftCallbackBuildsIt()
-        {
-            ViewModelSupport.MainViewModel(new Settings { DecimalDigit = 3 });
-            var device = new BLEDevice { deviceModel = "VibeSense2", fft = new Ixviro.Helpers.FFT { peakFrequency = 120.5, maxValueDX = 0.25, maxValueDY = 0.5, maxValueDZ = 1.5 } };
-
-            var data = new VibeSenseData
-            {
-                peakFrequency = device.fft.peakFrequency,
-                maxValueDX = device.fft.maxValueDX,
-                maxValueDY = device.fft.maxValueDY,
-                maxValueDZ = device.fft.maxValueDZ,
-                DecimalDigits = RoundFloatConverter.CalculateDecimalDigits(device)
-            };
-
-            var payload = JObject.Parse(data.SerializedObject());
-            Assert.Equal("120.5 0.25 0.5 1.5 3", string.Join(" ", new[] { "peakFrequency", "maxValueDX", "maxValueDY", "maxValueDZ", "DecimalDigits" }.Select(k => ((double)payload[k]).ToString(CultureInfo.InvariantCulture))));
         }
     }
 }

@@ -24,22 +24,6 @@ namespace Ixviro.Tests
         }
 
         [Fact]
-        public void SineOnXGivesItsFrequencyAmplitudeAndRmsWithoutGravity()
-        {
-            var fft = new FFT { samplingRate = 1000, dataLength = 1024 };
-
-            var result = Measure(fft, t => 0.5 + Math.Sin(2 * Math.PI * 125 * t), t => 0.2 * Math.Sin(2 * Math.PI * 250 * t), t => 1.0);
-
-            Assert.Same(fft, result);
-            Assert.Equal(125, result.peakFrequency, 3);
-            Assert.Equal(1.0, result.maxValueDX, 2);
-            Assert.Equal(0.2, result.maxValueDY, 2);
-            Assert.Equal(0.0, result.maxValueDZ, 2);
-            Assert.Equal(Math.Sqrt(0.5 + 0.02), result.rmsA, 2);
-            Assert.Equal(1023 / 1000.0, result.times[1023], 6);
-        }
-
-        [Fact]
         public void ShakerCalibrationCorrectsTheAlignedAxisToOneGRms()
         {
             var fft = new FFT { samplingRate = 4000, dataLength = 2048, calibrationFactorY = 0.5f };

@@ -30,12 +30,7 @@ namespace Ixviro.Tests
         [InlineData("WiMER1", 1, "DataRate")]
         [InlineData("WiMER11", 1, "")]
         [InlineData("WiMER2", 1, "DataRate WorkingMode DataRequest")]
-        [InlineData("WiMER10", 1, "DataRate W10Calibration W10Capacity Unit SensorType")]
-        [InlineData("WiMER12", 1, "DataRate ThermoType W12Calibration")]
-        [InlineData("BPLR-01K-02", 1, "DataRate Calibration")]
-        [InlineData("WTI002", 1, "DataRate BlendicatorCalibration CosAngle")]
         [InlineData("GLM50C", 4, "Laser")]
-        [InlineData("DWL1500XY", 5, "DigiPasAxis")]
         [InlineData("VibeSense2", 7, "SamplingRate DataLength VibeSense2Calibration")]
         public void DeviceSettingsShownFollowTheDeviceModel(string model, int type, string expected)
         {

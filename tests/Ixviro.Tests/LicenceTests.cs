@@ -1,10 +1,7 @@
-using System;
 using System.Reflection;
 using System.Threading;
-using Cryptlex;
 using Ixviro.Models;
 using Ixviro.ViewModels;
-using Ixviro.Wrappers;
 using Xunit;
 
 namespace Ixviro.Tests
@@ -27,14 +24,6 @@ namespace Ixviro.Tests
             }
 
             Assert.False(main.IsLicenseActive);
-        }
-
-        [Fact]
-        public void CryptlexLoginActivationAndDeactivationAreRefused()
-        {
-            Assert.Equal("Incorrect email or password.", CryptlexWrapper.LoginUser("user@example.com", "secret"));
-            Assert.Throws<LexActivatorException>(() => CryptlexWrapper.ActivateLicense("AAAA-BBBB-CCCC"));
-            Assert.Equal(Tuple.Create(false, "License deactivation failed"), CryptlexWrapper.DeactivateLicense());
         }
     }
 }

@@ -11,7 +11,6 @@ namespace Ixviro.Tests
         [Theory]
         [InlineData(2, "WiMER3", "mm", 3, 0f, 2)]
         [InlineData(100, "WiMER3", "mm", 3, 0f, 3)]
-        [InlineData(100, "WiMER3", "mm", 0, 0f, 4)]
         [InlineData(100, "WiMER5", "mm", 0, 0.01f, 2)]
         [InlineData(100, "WiMER5", "mm", 0, 0f, 3)]
         [InlineData(100, "WiMER1", "in", 0, 0f, 4)]

@@ -324,7 +324,10 @@ namespace Ixviro.Controls
             pointSeries.Visible = showPoints.IsChecked == true || showBoth.IsChecked == true;
         }
 
-        private void ShowLines_Unchecked(object sender, RoutedEventArgs e) { ShowLines_Checked(sender, e); }
+        private void ShowLines_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ShowLines_Checked(sender, e);
+        }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e) { }
     }

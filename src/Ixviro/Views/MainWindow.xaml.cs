@@ -454,8 +454,14 @@ namespace Ixviro
             gauge.ZIndex = Globals.MainViewModel.GaugeRecord.Gauges.Count;
         }
 
-        private void MeasurementTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => (this.DataContext as MainViewModel).MeasurementTreeSelection = e.NewValue;
+        private void MeasurementTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            (this.DataContext as MainViewModel).MeasurementTreeSelection = e.NewValue;
+        }
 
-        private void GaugeSource_SelectionChanged(object sender, SelectionChangedEventArgs e) => (this.DataContext as MainViewModel)?.GaugeSourceChangedCommand.Execute(null);
+        private void GaugeSource_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (this.DataContext as MainViewModel)?.GaugeSourceChangedCommand.Execute(null);
+        }
     }
 }

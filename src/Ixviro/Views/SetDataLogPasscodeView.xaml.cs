@@ -197,8 +197,14 @@ namespace Ixviro.Views
             e.Handled = Ixviro.Common.Globals.NumberRegex.IsMatch(e.Text);
         }
 
-        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => EnteredPassword = ((PasswordBox)sender).Password;
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            EnteredPassword = ((PasswordBox)sender).Password;
+        }
 
-        private void ConfirmPasswordBox_PasswordChanged(object sender, RoutedEventArgs e) => ConfirmPassword = ((PasswordBox)sender).Password;
+        private void ConfirmPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ConfirmPassword = ((PasswordBox)sender).Password;
+        }
     }
 }

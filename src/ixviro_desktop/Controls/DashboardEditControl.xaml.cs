@@ -11,7 +11,12 @@ namespace Ixviro.Controls
         public DashboardEditControl()
         {
             InitializeComponent();
-            Closing += (sender, e) => { e.Cancel = true; Hide(); };
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            Hide();
         }
     }
 }

@@ -604,16 +604,30 @@ namespace Ixviro.ViewModels
 
         private void ExecuteSignupCardCommand(object p)
         {
-            new SignupView().ShowDialog();
+            try
+            {
+                new SignupView().ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                ex.FoundException(MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name, true, true);
+            }
         }
 
         private void ExecuteActivateLicenseLoginCommand(object p)
         {
-            var activateLicenseView = new ActivateLicenseView();
-            activateLicenseView.ShowDialog();
-            if (activateLicenseView.IsSaved)
+            try
             {
-                ValidateLicense();
+                var activateLicenseView = new ActivateLicenseView();
+                activateLicenseView.ShowDialog();
+                if (activateLicenseView.IsSaved)
+                {
+                    ValidateLicense();
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.FoundException(MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name, true, true);
             }
         }
 
