@@ -27,6 +27,7 @@ namespace Ixviro.Views
                 dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 2);
                 dispatcherTimer.Start();
+                this.Closed += (s, e) => dispatcherTimer.Stop();
             }
             catch (Exception ex)
             {

@@ -148,8 +148,8 @@ namespace Ixviro.Views
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                var image = System.Drawing.Image.FromFile(dialog.FileName);
-                Machine.MachineImage.FrontImage = Common.Globals.imageToByteArray(image);
+                using (var image = System.Drawing.Image.FromFile(dialog.FileName))
+                    Machine.MachineImage.FrontImage = Common.Globals.imageToByteArray(image);
             }
         }
 

@@ -144,10 +144,10 @@ namespace Ixviro.Controls
             get
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
-                float netVal = Math.Abs(this.DialMax) + Math.Abs(this.DialMin);
+                float netVal = this.DialMax - this.DialMin;
                 float formlVal = (180 / netVal) * (this.DialValue - midVal);
 
-                if (DialValue < DialMin)
+                if (DialValue <= DialMin)
                 {
                     return -90;
                 }
@@ -227,10 +227,10 @@ namespace Ixviro.Controls
             get
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
-                float netVal = Math.Abs(this.DialMin) + this.DialMax;
+                float netVal = this.DialMax - this.DialMin;
                 float formlVal = (180 / netVal) * (this.RangeMinValue - midVal);
 
-                if (RangeMinValue < DialMin)
+                if (RangeMinValue <= DialMin)
                 {
                     return -90;
                 }
@@ -281,10 +281,10 @@ namespace Ixviro.Controls
             get
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
-                float netVal = Math.Abs(this.DialMin) + this.DialMax;
+                float netVal = this.DialMax - this.DialMin;
                 float formlVal = (180 / netVal) * (this.RangeMaxValue - midVal);
 
-                if (RangeMaxValue < DialMin)
+                if (RangeMaxValue <= DialMin)
                 {
                     return -90;
                 }

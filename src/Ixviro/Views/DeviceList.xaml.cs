@@ -192,12 +192,14 @@ namespace Ixviro.Views
 
         private void BtnAddDevice_Click(object sender, RoutedEventArgs e)
         {
+            if (SelectedCompleteBleDevice == null) return;
             BleDevices.Add(SelectedCompleteBleDevice);
             CompleteBleDevices.Remove(SelectedCompleteBleDevice);
         }
 
         private void BtnRemoveDevice_Click(object sender, RoutedEventArgs e)
         {
+            if (SelectedBleDevice == null) return;
             CompleteBleDevices.Add(SelectedBleDevice);
             BleDevices.Remove(SelectedBleDevice);
         }

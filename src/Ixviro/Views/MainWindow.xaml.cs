@@ -153,10 +153,12 @@ namespace Ixviro
                 Storyboard SldeOut = (Storyboard)this.Resources["GaugeSlideOut"];
                 SldeOut.Begin(this);
                 gridGray.Visibility = Visibility.Hidden;
+                IsGaugeIn = false;
             }
             else if (message == "GaugeSettingsAnimation")
             {
                 Storyboard SldeIn = (Storyboard)this.Resources["SettingsSlideIn"];
+                SldeIn.Completed -= new EventHandler(MyStoryboard_Completed);
                 SldeIn.Completed += new EventHandler(MyStoryboard_Completed);
                 SldeIn.Begin(this);
             }
@@ -170,6 +172,7 @@ namespace Ixviro
                     gauge.IsSettingsSelected = false;
                 }
                 Storyboard SldeOut = (Storyboard)this.Resources["SettingsSlideOut"];
+                SldeOut.Completed -= new EventHandler(MyStoryboard_Completed);
                 SldeOut.Completed += new EventHandler(MyStoryboard_Completed);
                 SldeOut.Begin(this);
             }
@@ -278,6 +281,7 @@ namespace Ixviro
             Globals.MainViewModel.dashboardEditView.DataContext = m;
             Globals.MainViewModel.dashboardEditView.Show();
 
+            Globals.MainViewModel.dashboardEditView.btnDone.Click -= BtnDone_Click;
             Globals.MainViewModel.dashboardEditView.btnDone.Click += BtnDone_Click;
         }
         private void MenuItem_Click(object sender, RoutedEventArgs e)

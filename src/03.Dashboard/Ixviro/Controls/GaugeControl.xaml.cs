@@ -392,6 +392,11 @@ namespace Ixviro.Controls
         }
         private void OnControlGaugePropertyChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is Gauge oldGauge)
+            {
+                oldGauge.UpperRangeChanged -= ControlGauge_UpperRangeChanged;
+                oldGauge.LowerRangeChanged -= ControlGauge_LowerRangeChanged;
+            }
             ControlGauge = (e.NewValue as Gauge);
         }
         #endregion ControlGauge................................................

@@ -102,7 +102,7 @@ namespace Ixviro.Controls
 
         private ObservableCollection<GaugeDetail> gaugeDetails;
 
-        public static bool isRegistered = false;
+        public bool isRegistered = false;
 
         private async void doWork(string message)
         {

@@ -61,6 +61,7 @@ namespace Ixviro.SoftwareLog
         #endregion WriteTextFile
 
         #region InnerException
+        [ThreadStatic]
         static string InnerExceptionString = "";
         private static string ExtractInnerException(Exception p_Exception)
         {
