@@ -292,7 +292,7 @@ namespace Ixviro.ViewModels
             if (gauge.BLEDevice == null)
                 return;
             var i = bleDevices.IndexOf(gauge.BLEDevice);
-            if (i < bleDevices.Count)
+            if (i >= 0 && i < bleDevices.Count)
                 switch (gauge.ReadingIndex)
                 {
                     case ReadingIndexEnum.Zero:

@@ -126,7 +126,7 @@ namespace Windows_BLE
             //zeroes out a BLE device's readings (very useful when using the TESS force sensors), so that one can take a real weight measurement
             try
             {
-                if (deviceIndex < bleDevices.Count)
+                if (deviceIndex >= 0 && deviceIndex < bleDevices.Count)
                 {
                     BLEDevice tempDevice = bleDevices[deviceIndex];
 
@@ -154,7 +154,7 @@ namespace Windows_BLE
             //zeroes out a BLE device's readings (very useful when using the TESS force sensors), so that one can take a real weight measurement
             try
             {
-                if (deviceIndex < bleDevices.Count)
+                if (deviceIndex >= 0 && deviceIndex < bleDevices.Count)
                 {
                     BLEDevice tempDevice = bleDevices[deviceIndex];
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
+using Ixviro.Models;
 using Ixviro.ViewModels;
 using Windows_BLE;
 using Xunit;
@@ -116,6 +117,25 @@ namespace Ixviro.Tests
             Assert.False(device.isZeroed);
             Assert.Equal(0, device.readingRef);
             Step(Readings(index, 2).Last().Reading, 1.5, 0.25, 20);
+        }
+
+        [Fact]
+        public void ZeroAllPassesOverAGaugeWhoseDeviceIsNotListed()
+        {
+            var listed = new BLEDevice { isZeroed = true, readingRef = 2.5f };
+            var main = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            main.bleDevices = new ObservableCollection<BLEDevice> { listed };
+            main.GaugeRecord = new GaugeRecord();
+            foreach (var device in new[] { new BLEDevice(), listed })
+            {
+                var gauge = (Gauge)FormatterServices.GetUninitializedObject(typeof(Gauge));
+                ViewModelSupport.Set(gauge, "_BLEDevice", device);
+                main.GaugeRecord.Gauges.Add(gauge);
+            }
+            ViewModelSupport.Set(main, "AllGaugesZeroed", true);
+            ViewModelSupport.Call(main, "ExecuteZeroAllGaugesCommand", (object)null);
+            Assert.False(listed.isZeroed);
+            Assert.Equal(0, listed.readingRef);
         }
 
         [Fact]
