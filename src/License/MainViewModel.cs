@@ -275,13 +275,15 @@ namespace Ixviro.ViewModels
             var command = Environment.SystemDirectory + @"\InfDefaultInstall.exe";
             string args = "\"" + filename + "\"";
 
-            var myProcess = new System.Diagnostics.Process();
-            myProcess.StartInfo.FileName = command;
-            myProcess.StartInfo.Arguments = args;
+            using (var myProcess = new System.Diagnostics.Process())
+            {
+                myProcess.StartInfo.FileName = command;
+                myProcess.StartInfo.Arguments = args;
 
-            myProcess.Start();
+                myProcess.Start();
 
-            myProcess.WaitForExit();
+                myProcess.WaitForExit();
+            }
             Ixviro.Common.Globals.WriteRegistryPropertyValue("IsDriverInstallAttemptMade", "True");
         }
 
@@ -614,10 +616,13 @@ namespace Ixviro.ViewModels
         void USBDeviceRemoved(object sender, EventArrivedEventArgs e)
         {
             ObservableCollection<ComPort> ports = new ObservableCollection<ComPort>();
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
-            foreach (var port in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort"))
+            using (var searcherPorts = searcher.Get())
             {
-                ports.Add(new ComPort() { DeviceID = port["DeviceID"].ToString(), Caption = port["Caption"].ToString() });
+                foreach (var port in searcherPorts)
+                {
+                    ports.Add(new ComPort() { DeviceID = port["DeviceID"].ToString(), Caption = port["Caption"].ToString() });
+                }
             }
             foreach (var bleManager in bleManagers.ToList())
             {
@@ -729,6 +734,7 @@ namespace Ixviro.ViewModels
                     case UpdateStatuses.NoUpdateAvailable:
                         IsUpdateAvailable = false;
                         break;
+                    case UpdateStatuses.UpdateRequired:
                     case UpdateStatuses.UpdateAvailable:
                         IsUpdateAvailable = true;
                         break;

@@ -276,7 +276,7 @@ namespace Ixviro.ViewModels
         {
             try
             {
-           foreach (BLEManager bleManager in this.bleManagers)
+           foreach (BLEManager bleManager in this.bleManagers.ToList())
            {
                for (int j = 0; j < bleManager.bleDevices.Count; j++)
                {
@@ -653,7 +653,8 @@ namespace Ixviro.ViewModels
                         }
                         catch (Exception ex)
                         {
-                            WPFCustomMessageBox.CustomMessageBox.Show($"No Device Found! Try Again!", "Warning", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            HandleException.FoundException(ex, MethodBase.GetCurrentMethod().DeclaringType.FullName,
+                                                    new StackTrace().GetFrame(0).GetMethod().Name, true);
                         }
                     }
                 }
@@ -720,6 +721,7 @@ namespace Ixviro.ViewModels
                     this.bleDevices.Add(bleDevice);
                     bleManager.BLEUpdateBattery(DeviceIndex);
                     UpdateValueCallbackHandler(ManagerTag, DeviceIndex);
+                    updateBatteryTimer?.Dispose();
                     updateBatteryTimer = new System.Threading.Timer(updateBatteryTimer_Tick, null, new TimeSpan(0, 0, 5), new TimeSpan(0, 0, 60));
                 }));
             }

@@ -293,7 +293,7 @@ namespace Ixviro.ViewModels
             get
             {
                 bool isBackgroundImage = false;
-                if (BackgroundImage != null)
+                if (BackgroundImageArray != null)
                     isBackgroundImage = true;
                 return isBackgroundImage;
             }

@@ -693,8 +693,8 @@ namespace Ixviro.ViewModels
                 OpenFileDialog.RestoreDirectory = true;
                 if (OpenFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    System.Drawing.Image BackgroundImage = System.Drawing.Image.FromFile(OpenFileDialog.FileName);
-                    BackgroundImageArray = Globals.imageToByteArray(BackgroundImage);
+                    using (System.Drawing.Image BackgroundImage = System.Drawing.Image.FromFile(OpenFileDialog.FileName))
+                        BackgroundImageArray = Globals.imageToByteArray(BackgroundImage);
                 }
             }
             catch (Exception ex)

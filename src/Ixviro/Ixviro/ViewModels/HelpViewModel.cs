@@ -36,9 +36,16 @@ namespace Ixviro.ViewModels
             }
         }
 
+        private System.IDisposable _SelectedHelpXpsDocument;
         public System.Windows.Documents.FixedDocumentSequence SelectedHelpDocument
         {
-            get { return new System.Windows.Xps.Packaging.XpsDocument(SelectedHelpChapter.Content, System.IO.FileAccess.Read).GetFixedDocumentSequence(); }
+            get
+            {
+                _SelectedHelpXpsDocument?.Dispose();
+                var document = new System.Windows.Xps.Packaging.XpsDocument(SelectedHelpChapter.Content, System.IO.FileAccess.Read);
+                _SelectedHelpXpsDocument = document;
+                return document.GetFixedDocumentSequence();
+            }
         }
 
         private ObservableCollection<HelpChapter> CompleteHelpChapters

@@ -403,7 +403,7 @@ namespace Ixviro.ViewModels
         private bool ExportRecordData(GaugeRecord p_GaugeRecord, string p_SelectedPath, bool p_IsSingleFile = false)
         {
             string filePath = "";
-            string fileName = p_GaugeRecord.Machine?.Plant?.Name + "-" + p_GaugeRecord.Machine?.Name + "-" + p_GaugeRecord.Name + ".csv";
+            string fileName = string.Join("_", (p_GaugeRecord.Machine?.Plant?.Name + "-" + p_GaugeRecord.Machine?.Name + "-" + p_GaugeRecord.Name + ".csv").Split(Path.GetInvalidFileNameChars()));
             if (p_IsSingleFile)
             {
                 filePath = p_SelectedPath;
@@ -415,7 +415,7 @@ namespace Ixviro.ViewModels
 
             if (File.Exists(filePath))
             {
-                if (CustomMessageBox.Show(fileName + " already exists on selected path. Do you want to replace the file?", "File already exists", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                if (CustomMessageBox.Show(Path.GetFileName(filePath) + " already exists on selected path. Do you want to replace the file?", "File already exists", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {
                     return false;
                 }
@@ -520,7 +520,8 @@ namespace Ixviro.ViewModels
                         }
                     }
                 }
-                gauge.IsZeroed = !gauge.IsZeroed;
+                if (IsSimulationMode || gauge.BLEDevice != null)
+                    gauge.IsZeroed = !gauge.IsZeroed;
             }
             catch (Exception ex)
             {
@@ -586,7 +587,7 @@ namespace Ixviro.ViewModels
                     {
                         zeroTimer = new System.Threading.Timer((obj) =>
                         {
-                            foreach (Gauge gauge in GaugeRecord.Gauges)
+                            foreach (Gauge gauge in GaugeRecord.Gauges.ToList())
                             {
                                 changeZero(gauge, AllGaugesZeroed);
                             }
