@@ -1286,7 +1286,7 @@ namespace Ixviro.Models
             {
                 ReadingType = "";
             }
-            AddReading(l_Reading - ZeroErrorValue, DateTime.Now, IsRecording);
+            AddReading(l_Reading, DateTime.Now, IsRecording);
         }
         private void realTimeGraph_Elapsed(object sender, EventArgs e)
         {
@@ -1294,7 +1294,7 @@ namespace Ixviro.Models
             {
                 var l_GaugeDetail = new GaugeDetail
                 {
-                    Reading = LastReading - ZeroErrorValue,
+                    Reading = LastReading,
                     CreationTime = DateTime.Now,
                     Gauge = this
                 };
@@ -1341,11 +1341,11 @@ namespace Ixviro.Models
                 }
                 buffer.Clear();
             }
-            if (LastReading > Max)
+            if (LastReading > _Max)
             {
                 Max = LastReading;
             }
-            if (LastReading < Min)
+            if (LastReading < _Min)
             {
                 Min = LastReading;
             }

@@ -87,6 +87,16 @@ namespace Ixviro.Tests
         }
 
         [Fact]
+        public async Task MissingBackupFileIsCreatedByTheFirstWrite()
+        {
+            File.Delete(Detail);
+
+            Assert.True(await GaugeRecord.WriteGaugeDetails("{\"Reading\":1}", true));
+
+            Assert.Equal(new[] { "{\"Reading\":1}" }, DetailLines());
+        }
+
+        [Fact]
         public async Task DeleteBackupEmptiesBothFilesAndDropsBufferedDetails()
         {
             Gauge.WriteBackup(new ObservableCollection<Gauge> { NewGauge(1, "Inlet") });

@@ -42,6 +42,7 @@ namespace Ixviro.Models
                 {
                     _AspectRatio = value;
                     OnPropertyChanged(nameof(AspectRatio));
+                    OnPropertyChanged(nameof(Height));
                 }
             }
         }
@@ -157,6 +158,7 @@ namespace Ixviro.Models
                 {
                     _FontColor = value;
                     OnPropertyChanged(nameof(FontColor));
+                    OnPropertyChanged(nameof(FontBrush));
                 }
             }
         }

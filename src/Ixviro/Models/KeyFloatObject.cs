@@ -3,7 +3,7 @@ using System;
 
 namespace Ixviro.Models
 {
-    public class KeyFloatObject : BindableBase, IEquatable<KeyValueObject>
+    public class KeyFloatObject : BindableBase, IEquatable<KeyFloatObject>
     {
         public KeyFloatObject(float p_Value, string p_Name)
         {
@@ -44,7 +44,7 @@ namespace Ixviro.Models
             return Name;
         }
 
-        public bool Equals(KeyValueObject other)
+        public bool Equals(KeyFloatObject other)
         {
             if (Object.ReferenceEquals(other, null)) return false;
             if (Object.ReferenceEquals(other, this)) return true;
@@ -52,7 +52,7 @@ namespace Ixviro.Models
         }
         public sealed override bool Equals(Object obj)
         {
-            KeyValueObject keyValueObj = obj as KeyValueObject;
+            KeyFloatObject keyValueObj = obj as KeyFloatObject;
             if (Object.ReferenceEquals(keyValueObj, null)) return false;
             return keyValueObj.Equals(this);
         }

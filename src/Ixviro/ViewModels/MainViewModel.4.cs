@@ -110,7 +110,7 @@ namespace Ixviro.ViewModels
 
         private async void RecordGaugeReading(Gauge gauge)
         {
-            float recordedValue = gauge.DisplayReading - gauge.ZeroErrorValue;
+            float recordedValue = gauge.DisplayReading;
 
             if (!gauge.GaugeDetails.Any())
             {

@@ -110,7 +110,7 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 IQueryable<Plant> data = db.Plants;
-                data = data.Where(x => x.Name.Trim() == Name.Trim());
+                data = data.Where(x => x.Id != Id && x.Name.Trim() == Name.Trim());
                 var dataCount = data.Count();
                 if (Id == 0)
                 {
@@ -121,7 +121,7 @@ namespace Ixviro.Models
                 }
                 else
                 {
-                    if (dataCount > 1)
+                    if (dataCount > 0)
                     {
                         message += "Plant already exists with this name";
                     }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -157,7 +158,7 @@ namespace Ixviro.Models
                 Machine = null;
                 db.GaugeRecords.Add(this);
                 db.SaveChanges();
-                Id = Convert.ToInt32(maxId);
+                maxId = Id;
                 System.IO.File.Copy(BasePath + "BackupMain.txt", BasePath + maxId.ToString() + "-Main.txt");
                 System.IO.File.Copy(BasePath + "Backup.txt", BasePath + maxId.ToString() + "-Detail.txt");
                 Machine = l_Machine;
@@ -168,38 +169,38 @@ namespace Ixviro.Models
         {
             using (var db = new SqlServerCeContext())
             {
-                int? maxId = db.Database.SqlQuery<int>("SELECT MAX(Id) +1 FROM GaugeRecords").FirstOrDefault();
-                var l_RecordCount = db.Database.ExecuteSqlCommand("insert into GaugeRecords(Name,MachineId,CreationTime,IsRecording) values(@p0," + Machine.Id.ToString() + ",'" + CreationTime.ToString() + "',1)", Name ?? "");
-                Id = l_RecordCount;
-                var l_MaxGaugeCount = db.Database.SqlQuery<int>("SELECT MAX(Id) +1 FROM Gauges").FirstOrDefault();
+                int? maxId = db.Database.SqlQuery<int?>("SELECT MAX(Id) +1 FROM GaugeRecords").FirstOrDefault();
+                Id = db.Database.SqlQuery<int>("insert into GaugeRecords(Name,MachineId,CreationTime,IsRecording) output inserted.Id values(@p0,@p1,@p2,1)", Name ?? "", Machine.Id, CreationTime).First();
+                var l_MaxGaugeCount = db.Database.SqlQuery<int?>("SELECT MAX(Id) +1 FROM Gauges").FirstOrDefault();
                 var l_Query = "INSERT INTO Gauges ( UpperLimit,LowerLimit,IsLimitEnabled,GaugeWidth,GaugeHeight,LeftPosition,TopPosition,GaugeName,SignalStrength,BatteryLevel,Max,Min,RecordedMax,RecordedMin,ZeroErrorValue,LastReading,GaugeMode,UpperRange,LowerRange,GaugeRecord_Id) " +
                         " VALUES ";
                 var l_Parameters = new List<object>();
 
                 foreach (var item in Gauges)
                 {
-                    l_Query += "(" + item.UpperLimit.ToString() +
-                        "," + item.LowerLimit.ToString() +
+                    l_Query += "(" + item.UpperLimit.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.LowerLimit.ToString(CultureInfo.InvariantCulture) +
                         "," + Convert.ToInt32(item.IsLimitEnabled).ToString() +
-                        "," + item.GaugeWidth.ToString() +
-                        "," + item.GaugeHeight.ToString() +
-                        "," + item.LeftPosition.ToString() +
-                        "," + item.TopPosition.ToString() +
+                        "," + item.GaugeWidth.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.GaugeHeight.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.LeftPosition.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.TopPosition.ToString(CultureInfo.InvariantCulture) +
                         ",@p" + l_Parameters.Count.ToString() +
                         "," + item.SignalStrength.ToString() +
                         "," + item.BatteryLevel.ToString() +
-                        "," + item.Max.ToString() +
-                        "," + item.Min.ToString() +
-                        "," + item.RecordedMax.ToString() +
-                        "," + item.RecordedMin.ToString() +
-                        "," + item.ZeroErrorValue.ToString() +
-                        "," + item.LastReading.ToString() +
+                        "," + item.Max.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.Min.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.RecordedMax.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.RecordedMin.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.ZeroErrorValue.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.LastReading.ToString(CultureInfo.InvariantCulture) +
                         "," + Convert.ToInt32(item.GaugeMode).ToString() +
-                        "," + item.UpperRange.ToString() +
-                        "," + item.LowerRange.ToString() +
+                        "," + item.UpperRange.ToString(CultureInfo.InvariantCulture) +
+                        "," + item.LowerRange.ToString(CultureInfo.InvariantCulture) +
                         "," + Id.ToString() + "),";
                     l_Parameters.Add(item.GaugeName ?? "");
                 }
+                if (!Gauges.Any()) return;
                 l_Query = l_Query.Substring(0, l_Query.Length - 1);
                 db.Database.ExecuteSqlCommand(l_Query, l_Parameters.ToArray());
             }
@@ -306,7 +307,7 @@ namespace Ixviro.Models
         {
             try
             {
-                using (FileStream stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None))
+                using (FileStream stream = file.Open(FileMode.OpenOrCreate, FileAccess.Read, FileShare.None))
                 {
                     stream.Close();
                 }

@@ -165,7 +165,7 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 var data = db.Machines;
-                var l_DataCount = data.Where(x => x.PlantId == Plant.Id && x.Name.Trim() == Name.Trim()).ToList();
+                var l_DataCount = data.Where(x => x.Id != Id && x.PlantId == Plant.Id && x.Name.Trim() == Name.Trim()).ToList();
                 var l_Count = l_DataCount.Count();
                 if (Id == 0)
                 {
@@ -174,7 +174,7 @@ namespace Ixviro.Models
                 }
                 else
                 {
-                    if (l_Count > 1)
+                    if (l_Count > 0)
                         l_Message += "Machine already exists with this name";
                 }
             }
