@@ -107,10 +107,11 @@ namespace Windows_BLE
                             32, 48, 100, 0);
                         SendCommandToBGLib(port, cmdConnectDirect);
                         tempDevice.reconnectTimer = null;
-                        tempDevice.reconnectTimer = new System.Threading.Timer(obj =>
+                        System.Threading.Timer reconnectTimer = null;
+                        reconnectTimer = tempDevice.reconnectTimer = new System.Threading.Timer(obj =>
                         {
                             CheckReconnection(e.connection, sender, e);
-                            if (tempDevice.reconnectTimer != null) tempDevice.reconnectTimer.Dispose();
+                            if (reconnectTimer != null) reconnectTimer.Dispose();
                         }, null, ConnectionTimeout, -1);
                     }
                     else

@@ -10,6 +10,7 @@ namespace Windows_BLE
     {
         public List<string> deviceNameList = new List<string>();
         public MainViewModel MainViewModel;
+        private int selectedCount;
 
         public FormScan(MainViewModel p_MainViewModel)
         {
@@ -48,6 +49,7 @@ namespace Windows_BLE
                 string name = deviceNameList[i];
                 deviceListBox.Items.Add(name);
             }
+            selectedIndices = new int[deviceNameList.Count + 1];
             button1.Enabled = false;
         }
 
@@ -56,7 +58,7 @@ namespace Windows_BLE
             if (deviceListBox.SelectedIndices.Count > 0)
             {
                 button1.Enabled = true;
-                if (deviceListBox.SelectedIndex != -1)
+                if (deviceListBox.SelectedIndex != -1 && deviceListBox.SelectedIndices.Count > selectedCount)
                 {
                     int j = -1;
                     for (int i = 0; i < deviceListBox.SelectedIndices.Count; i++)
@@ -117,6 +119,7 @@ namespace Windows_BLE
             {
                 button1.Enabled = false;
             }
+            selectedCount = deviceListBox.SelectedIndices.Count;
         }
     }
 

@@ -15,7 +15,7 @@ namespace Ixviro.Views
     /// <summary>
     /// Interaction logic for FormScanWPF.xaml
     /// </summary>
-    public partial class FormScanWPF : Window
+    public partial class FormScanWPF : Window, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         void OnPropertyChanged(string info)
@@ -24,7 +24,16 @@ namespace Ixviro.Views
         }
 
         public MainViewModel MainViewModel { get; set; }
-        public ObservableCollection<ScanedDevice> deviceNameList { get; set; } = new ObservableCollection<ScanedDevice>();
+        private ObservableCollection<ScanedDevice> _deviceNameList = new ObservableCollection<ScanedDevice>();
+        public ObservableCollection<ScanedDevice> deviceNameList
+        {
+            get { return _deviceNameList; }
+            set
+            {
+                _deviceNameList = value;
+                OnPropertyChanged("deviceNameList");
+            }
+        }
 
         public FormScanWPF(MainViewModel p_MainViewModel)
         {
@@ -35,6 +44,13 @@ namespace Ixviro.Views
             MainViewModel = p_MainViewModel;
             MainViewModel.bleDevices.CollectionChanged += BleDevices_CollectionChanged;
             MainViewModel.SelectedBleManager.AllDeviceConnectedCallback += SelectedBleManager_AllDeviceConnectedCallback;
+            Closed += (s, e) => { if (deviceListBox.IsEnabled) RemoveHandlers(); }; // a window that started connecting keeps them until its devices are connected
+        }
+
+        private void RemoveHandlers()
+        {
+            MainViewModel.bleDevices.CollectionChanged -= BleDevices_CollectionChanged;
+            MainViewModel.SelectedBleManager.AllDeviceConnectedCallback -= SelectedBleManager_AllDeviceConnectedCallback;
         }
 
         private void SelectedBleManager_AllDeviceConnectedCallback()
@@ -43,7 +59,7 @@ namespace Ixviro.Views
                                                   new System.Action(
                                                   () =>
                                                   {
-
+                                                      RemoveHandlers();
                                                       bool okay = true;
                                                       List<String> codes = new List<string>();
                                                       foreach (var activation in Common.Globals.MainViewModel.Settings.Activations)
@@ -109,34 +125,34 @@ namespace Ixviro.Views
                 var row = deviceNameList.FirstOrDefault(x => x.Name == device.deviceName);
 
                 if (row != null) row.IsConnected = true;
+            }
 
-                if (e.NewItems != null)
+            if (e.NewItems != null)
+            {
+                foreach (var item in e.NewItems)
                 {
-                    foreach (var item in e.NewItems)
+                    BLEDevice dev = (item as BLEDevice);
+                    if (dev != null)
                     {
-                        BLEDevice dev = (item as BLEDevice);
-                        if (dev != null)
+                        Models.Gauge gauge = null;
+                        gauge = gauges.Where(x => x.DeviceAddress == dev.deviceAddress).FirstOrDefault();
+                        if (gauge != null)
                         {
-                            Models.Gauge gauge = null;
-                            gauge = gauges.Where(x => x.DeviceAddress == dev.deviceAddress).FirstOrDefault();
-                            if (gauge != null)
+                            if (!String.IsNullOrWhiteSpace(gauge.GaugeName))
                             {
-                                if (!String.IsNullOrWhiteSpace(gauge.GaugeName))
-                                {
-                                    dev.displayName = gauge.GaugeName;
-                                }
-                                else
-                                {
-                                    dev.displayName = dev.deviceName;
-                                }
-
+                                dev.displayName = gauge.GaugeName;
                             }
                             else
                             {
                                 dev.displayName = dev.deviceName;
                             }
-                            MainViewModel.AutoConnectDeviceToPanel(dev);
+
                         }
+                        else
+                        {
+                            dev.displayName = dev.deviceName;
+                        }
+                        MainViewModel.AutoConnectDeviceToPanel(dev);
                     }
                 }
             }

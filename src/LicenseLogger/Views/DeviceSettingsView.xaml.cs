@@ -1246,7 +1246,7 @@ namespace Ixviro.Views
                     UUID = BLEDevice.BLEManager.BMDW10UnitUUID;
                     char[] array = BLEDevice.w10Unit.ToCharArray();
                     byte[] data = Encoding.UTF8.GetBytes(BLEDevice.w10Unit);
-                    data = AddByteToArray(data, (byte)array.Length);
+                    data = AddByteToArray(data, (byte)data.Length);
                     BLEDevice.BLEManager.BLEWriteToDevice(bleDeviceIndex, UUID, data);
                 }
             }
