@@ -134,8 +134,7 @@ namespace Ixviro.Views
                     BLEDevice dev = (item as BLEDevice);
                     if (dev != null)
                     {
-                        Models.Gauge gauge = null;
-                        gauge = gauges.Where(x => x.DeviceAddress == dev.deviceAddress).FirstOrDefault();
+                        Models.Gauge gauge = gauges.Where(x => x.DeviceAddress == dev.deviceAddress).FirstOrDefault();
                         if (gauge != null)
                         {
                             if (!String.IsNullOrWhiteSpace(gauge.GaugeName))

@@ -33,8 +33,6 @@ namespace Windows_BLE
                 System.Console.WriteLine(selectedIndices[i]);
             }
 
-            int[] tempArray = new int[10];
-            deviceListBox.SelectedIndices.CopyTo(tempArray, 0);
             MainViewModel.ConnectToIndices(selectedIndices, deviceListBox.SelectedIndices.Count);
             button1.Enabled = false;
             int awaitTime = 8000 + (deviceListBox.SelectedIndices.Count * 2000);
