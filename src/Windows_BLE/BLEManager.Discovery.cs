@@ -175,7 +175,7 @@ namespace Windows_BLE
                 if (tempDeviceIndex == -1)
                     return;
 
-                if (tempDevice.deviceState == 3)
+                if (tempDevice.deviceState == STATE_FINDING_SERVICES)
                 {
                     for (int i = 0; i < tempDevice.services.Count; i++)
                     {
@@ -200,9 +200,9 @@ namespace Windows_BLE
                         }
                     }
                     if (allServicesDiscovered)
-                        tempDevice.deviceState = 4;
+                        tempDevice.deviceState = STATE_FINDING_ATTRIBUTES;
                 }
-                else if (tempDevice.deviceState == 4)
+                else if (tempDevice.deviceState == STATE_FINDING_ATTRIBUTES)
                 {
                     for (int i = 0; i < tempDevice.services.Count; i++)
                     {
@@ -324,16 +324,16 @@ namespace Windows_BLE
                             }
                         }
                     }
-                    tempDevice.deviceState = 5;
+                    tempDevice.deviceState = STATE_UPDATING_INFORMATION;
                 }
-                else if (tempDevice.deviceState == 5)
+                else if (tempDevice.deviceState == STATE_UPDATING_INFORMATION)
                 {
                     Thread thread = new Thread(() =>
                      {
                          RequestDeviceInformation(tempDevice);
                      });
                     thread.Start();
-                    tempDevice.deviceState = 6;
+                    tempDevice.deviceState = STATE_LISTENING_MEASUREMENTS;
                 }
             }
             catch (Exception ex)
