@@ -20,7 +20,7 @@ namespace Windows_BLE
 {
     public partial class BLEManager : BindableBase
     {
-        #region UpdatedRSSIEventF
+        #region UpdatedRSSIEvent
         /// <summary>
         ///     Callback for RSSI update from sensor.
         /// </summary>
@@ -48,7 +48,7 @@ namespace Windows_BLE
         }
         #endregion
 
-        #region UpdatedConnectionLimitEventF
+        #region UpdatedConnectionLimitEvent
         /// <summary>
         /// Callback for connection limit update. Disconnects every connection slot up to the limit.
         /// </summary>
@@ -175,7 +175,7 @@ namespace Windows_BLE
         }
         #endregion
 
-        #region RequestDeviceInformationF
+        #region RequestDeviceInformation
         /// <summary>
         ///     Function to reqeust additional information about a sensor.
         /// </summary>
