@@ -666,12 +666,12 @@ namespace Windows_BLE
         public void SetTimer()
         {
             Timer _timer = new Timer();
-            _timer.Elapsed += new ElapsedEventHandler(OnTimedEvent1);
+            _timer.Elapsed += new ElapsedEventHandler(OnCommandTimerElapsed);
             _timer.Interval = new TimeSpan(0, 0, 0, 0, 50).TotalMilliseconds;
             _timer.Enabled = true;
         }
 
-        private void OnTimedEvent1(object source, ElapsedEventArgs e)
+        private void OnCommandTimerElapsed(object source, ElapsedEventArgs e)
         {
             ExecuteCommand();
         }
