@@ -1,4 +1,4 @@
-// GATT UUIDs, on-air little-endian: SIG values for the standard services; the sensors' own are not in the first commit, so they get fixed values b1e50000-0000-4000-8000-00000000SSCC (SS service, CC characteristic).
+// GATT UUIDs, on-air little-endian: SIG values for the standard services; the sensors' own have fixed values b1e50000-0000-4000-8000-00000000SSCC (SS service, CC characteristic).
 namespace Windows_BLE
 {
     public partial class BLEManager
