@@ -1,18 +1,12 @@
 using Bluegiga.BLE.Events.Connection;
-using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Responses.Connection;
 using System;
-using System.Windows;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Text;
 using Ixviro.Common;
 using System.Linq;
 using Ixviro.SoftwareLog;
-using System.Windows.Media.TextFormatting;
-using System.Threading;
-using Bluegiga.BLE.Events;
 
 namespace Windows_BLE
 {

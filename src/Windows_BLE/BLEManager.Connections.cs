@@ -2,18 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Windows;
-using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.Connection;
-using Bluegiga.BLE.Events.GAP;
 using Bluegiga.BLE.Responses.Connection;
 using Bluegiga.BLE.Responses.System;
-using Ixviro;
 using Ixviro.Common;
-using Ixviro.Properties;
 using Ixviro.SoftwareLog;
 
 namespace Windows_BLE
