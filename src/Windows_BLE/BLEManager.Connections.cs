@@ -484,9 +484,9 @@ namespace Windows_BLE
                     deviceConnectionList.RemoveAt(0);
                     if (deviceConnectionList.Any())
                     {
-                        var cmdEndConnect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
+                        var cmdConnectDirect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
                             deviceConnectionList.First().addressType, 16, 64, 100, 0);
-                        SendCommandToBGLib(port, cmdEndConnect);
+                        SendCommandToBGLib(port, cmdConnectDirect);
                     }
                     else
                     {
@@ -575,9 +575,9 @@ namespace Windows_BLE
                 
                 if (deviceConnectionList.Any())
                 {
-                    var cmdEndConnect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
+                    var cmdConnectDirect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
                         deviceConnectionList.First().addressType, 16, 64, 100, 0);
-                    SendCommandToBGLib(port, cmdEndConnect);
+                    SendCommandToBGLib(port, cmdConnectDirect);
                 }
 
             }
