@@ -503,14 +503,14 @@ namespace Windows_BLE
                 if ((e.flags & 0x05) == 0x05)
                 {
                     bool isnew = true;
-                    int temoutDeviceIndex = -1;
+                    int existingDeviceIndex = -1;
                     for (int i = 0; i < bleDevices.Count; i++)
                     {
                         BLEDevice tempDevice = bleDevices[i];
                         if (tempDevice.connectionIndex == e.connection)
                         {
                             isnew = false;
-                            temoutDeviceIndex = i;
+                            existingDeviceIndex = i;
                             break;
                         }
                     }
@@ -544,7 +544,7 @@ namespace Windows_BLE
                     }
                     else
                     {
-                        BLEDevice tempDevice = bleDevices[temoutDeviceIndex];
+                        BLEDevice tempDevice = bleDevices[existingDeviceIndex];
                         tempDevice.isReconnected = true;
                         if (tempDevice.isReconnected)
                         {
