@@ -2,25 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Windows;
-using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.Connection;
-using Bluegiga.BLE.Events.GAP;
 using Bluegiga.BLE.Responses.Connection;
 using Bluegiga.BLE.Responses.System;
-using Ixviro;
 using Ixviro.Common;
-using Ixviro.Properties;
 using Ixviro.SoftwareLog;
 
 namespace Windows_BLE
 {
     public partial class BLEManager : BindableBase
     {
-        #region UpdatedRSSIEventF
+        #region UpdatedRSSIEvent
         /// <summary>
         ///     Callback for RSSI update from sensor.
         /// </summary>
@@ -48,7 +42,7 @@ namespace Windows_BLE
         }
         #endregion
 
-        #region UpdatedConnectionLimitEventF
+        #region UpdatedConnectionLimitEvent
         /// <summary>
         /// Callback for connection limit update. Disconnects every connection slot up to the limit.
         /// </summary>
@@ -175,7 +169,7 @@ namespace Windows_BLE
         }
         #endregion
 
-        #region RequestDeviceInformationF
+        #region RequestDeviceInformation
         /// <summary>
         ///     Function to reqeust additional information about a sensor.
         /// </summary>
@@ -490,9 +484,9 @@ namespace Windows_BLE
                     deviceConnectionList.RemoveAt(0);
                     if (deviceConnectionList.Any())
                     {
-                        var cmdEndConnect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
+                        var cmdConnectDirect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
                             deviceConnectionList.First().addressType, 16, 64, 100, 0);
-                        SendCommandToBGLib(port, cmdEndConnect);
+                        SendCommandToBGLib(port, cmdConnectDirect);
                     }
                     else
                     {
@@ -581,9 +575,9 @@ namespace Windows_BLE
                 
                 if (deviceConnectionList.Any())
                 {
-                    var cmdEndConnect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
+                    var cmdConnectDirect = bglib.BLECommandGAPConnectDirect(StrToByteArray(deviceConnectionList.First().deviceAddress),
                         deviceConnectionList.First().addressType, 16, 64, 100, 0);
-                    SendCommandToBGLib(port, cmdEndConnect);
+                    SendCommandToBGLib(port, cmdConnectDirect);
                 }
 
             }

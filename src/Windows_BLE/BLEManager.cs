@@ -1,19 +1,12 @@
-using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.Connection;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Responses.Connection;
-using Bluegiga.BLE.Responses.System;
 using Ixviro.Common;
-using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Deployment.Application;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
@@ -510,14 +503,14 @@ namespace Windows_BLE
                 if ((e.flags & 0x05) == 0x05)
                 {
                     bool isnew = true;
-                    int temoutDeviceIndex = -1;
+                    int existingDeviceIndex = -1;
                     for (int i = 0; i < bleDevices.Count; i++)
                     {
                         BLEDevice tempDevice = bleDevices[i];
                         if (tempDevice.connectionIndex == e.connection)
                         {
                             isnew = false;
-                            temoutDeviceIndex = i;
+                            existingDeviceIndex = i;
                             break;
                         }
                     }
@@ -551,7 +544,7 @@ namespace Windows_BLE
                     }
                     else
                     {
-                        BLEDevice tempDevice = bleDevices[temoutDeviceIndex];
+                        BLEDevice tempDevice = bleDevices[existingDeviceIndex];
                         tempDevice.isReconnected = true;
                         if (tempDevice.isReconnected)
                         {
@@ -666,12 +659,12 @@ namespace Windows_BLE
         public void SetTimer()
         {
             Timer _timer = new Timer();
-            _timer.Elapsed += new ElapsedEventHandler(OnTimedEvent1);
+            _timer.Elapsed += new ElapsedEventHandler(OnCommandTimerElapsed);
             _timer.Interval = new TimeSpan(0, 0, 0, 0, 50).TotalMilliseconds;
             _timer.Enabled = true;
         }
 
-        private void OnTimedEvent1(object source, ElapsedEventArgs e)
+        private void OnCommandTimerElapsed(object source, ElapsedEventArgs e)
         {
             ExecuteCommand();
         }
