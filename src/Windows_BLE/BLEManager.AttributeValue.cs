@@ -1,13 +1,9 @@
-using Bluegiga.BLE;
 using Bluegiga.BLE.Events.ATTClient;
-using Bluegiga.BLE.Events.GAP;
 using Ixviro.Common;
 using Ixviro.Helpers;
-using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using System;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
