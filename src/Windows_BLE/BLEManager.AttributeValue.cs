@@ -244,18 +244,14 @@ namespace Windows_BLE
                                                         string tempString = ConvertHex(PartialByteArrayToHexString(e.value, 1, e.value.Length - 1));
                                                         if (tempString.IndexOf("\n") == -1)
                                                         {
-                                                            string tempString1 = tempDevice.dataString;
-                                                            tempString1 += tempString;
-                                                            tempDevice.dataString = tempString1;
+                                                            tempDevice.dataString += tempString;
                                                             tempDevice.package = 3;
                                                         }
                                                         else
                                                         {
                                                             int terminationIndex = tempString.IndexOf("\n");
                                                             string tempString1 = tempString.Substring(0, terminationIndex + 1);
-                                                            string tempString2 = tempDevice.dataString;
-                                                            tempString2 += tempString1;
-                                                            tempDevice.dataString = tempString2;
+                                                            tempDevice.dataString += tempString1;
                                                             flag = true;
                                                         }
                                                         
@@ -263,9 +259,7 @@ namespace Windows_BLE
                                                     else if (tempDevice.package == 3)
                                                     {
                                                         string tempString = ConvertHex(PartialByteArrayToHexString(e.value, 1, e.value.Length - 3));
-                                                        string tempString1 = tempDevice.dataString;
-                                                        tempString1 += tempString;
-                                                        tempDevice.dataString = tempString1;
+                                                        tempDevice.dataString += tempString;
                                                         flag = true;
                                                     }
 
