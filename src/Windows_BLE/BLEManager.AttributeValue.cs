@@ -1662,42 +1662,42 @@ namespace Windows_BLE
                                             {
                                                 byte[] byteArrayTemp0 = new byte[4] { e.value[1], e.value[2], e.value[3], e.value[4] };
                                                 byte[] byteArrayTemp1 = new byte[4] { e.value[5], e.value[6], e.value[7], e.value[8] };
-                                                int angle = BitConverter.ToInt32(byteArrayTemp0, 0);
-                                                int temp1 = BitConverter.ToInt32(byteArrayTemp1, 0);
-                                                float angle1 = (float)((angle - 30000000) / 1000000.0);
-                                                float temp2 = (float)((temp1 - 30000000) / 1000000.0);
+                                                int rawAngleX = BitConverter.ToInt32(byteArrayTemp0, 0);
+                                                int rawAngleY = BitConverter.ToInt32(byteArrayTemp1, 0);
+                                                float angleX = (float)((rawAngleX - 30000000) / 1000000.0);
+                                                float angleY = (float)((rawAngleY - 30000000) / 1000000.0);
                                                 tempDevice.unit = "deg";
                                                 tempDevice.unit1 = "deg";
-                                                angle1 -= tempDevice.readingRef;
-                                                tempDevice.readingOriginal = angle1;
-                                                temp2 -= tempDevice.readingRef1;
-                                                tempDevice.readingOriginal1 = temp2;
+                                                angleX -= tempDevice.readingRef;
+                                                tempDevice.readingOriginal = angleX;
+                                                angleY -= tempDevice.readingRef1;
+                                                tempDevice.readingOriginal1 = angleY;
                                                 if (AngleUnit == 1)
                                                 {
-                                                    angle1 = angle1 * 0.20944F;
+                                                    angleX = angleX * 0.20944F;
                                                     tempDevice.unit = "in/ft";
 
-                                                    temp2 = temp2 * 0.20944F;
+                                                    angleY = angleY * 0.20944F;
                                                     tempDevice.unit1 = "in/ft";
                                                 }
                                                 else if (AngleUnit == 2)
                                                 {
-                                                    angle1 = angle1 * 17.4533F;
+                                                    angleX = angleX * 17.4533F;
                                                     tempDevice.unit = "mm/m";
 
-                                                    temp2 = temp2 * 17.4533F;
+                                                    angleY = angleY * 17.4533F;
                                                     tempDevice.unit1 = "mm/m";
                                                 }
                                                 else if (AngleUnit == 3)
                                                 {
-                                                    angle1 = (float)(Math.Tan(angle1 * Math.PI / 180) * 100);
+                                                    angleX = (float)(Math.Tan(angleX * Math.PI / 180) * 100);
                                                     tempDevice.unit = "%";
 
-                                                    temp2 = (float)(Math.Tan(temp2 * Math.PI / 180) * 100);
+                                                    angleY = (float)(Math.Tan(angleY * Math.PI / 180) * 100);
                                                     tempDevice.unit1 = "%";
                                                 }
-                                                tempDevice.reading = angle1;
-                                                tempDevice.reading1 = temp2;
+                                                tempDevice.reading = angleX;
+                                                tempDevice.reading1 = angleY;
                                                 UpdateValueCallback(tag, tempDeviceIndex, null);
                                             }
                                             
