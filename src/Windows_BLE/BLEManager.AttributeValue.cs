@@ -764,8 +764,8 @@ namespace Windows_BLE
                                                             tempDevice.bmdLogUnit = "inch";
                                                         }
                                                         int scale = (byteArrayTemp[2] & 0x30) >> 4;
-                                                        byte a = (byte)(byteArrayTemp[2] & 0xF);
-                                                        byte[] byteArrayTemp1 = new byte[4] { byteArrayTemp[0], byteArrayTemp[1], a, 0 };
+                                                        byte mantissaHigh = (byte)(byteArrayTemp[2] & 0xF);
+                                                        byte[] byteArrayTemp1 = new byte[4] { byteArrayTemp[0], byteArrayTemp[1], mantissaHigh, 0 };
                                                         int mantissa = BitConverter.ToInt32(byteArrayTemp1, 0);
                                                         float rawData = (float)(Math.Pow(-1, sign) * mantissa * Math.Pow(10, -(scale + 2)));
                                                         tempDevice.bmdLogRawData.Add(rawData);
@@ -792,8 +792,8 @@ namespace Windows_BLE
                                                             tempDevice.bmdLogUnit = "inch";
                                                         }
                                                         int scale = (byteArrayTemp[2] & 0x30) >> 4;
-                                                        byte a = (byte)(byteArrayTemp[2] & 0xF);
-                                                        byte[] byteArrayTemp1 = new byte[4] { byteArrayTemp[0], byteArrayTemp[1], a, 0 };
+                                                        byte mantissaHigh = (byte)(byteArrayTemp[2] & 0xF);
+                                                        byte[] byteArrayTemp1 = new byte[4] { byteArrayTemp[0], byteArrayTemp[1], mantissaHigh, 0 };
                                                         int mantissa = BitConverter.ToInt32(byteArrayTemp1, 0);
                                                         float rawData = (float)(Math.Pow(-1, sign) * mantissa * Math.Pow(10, -(scale + 2)));
                                                         tempDevice.bmdLogRawData.Add(rawData);
