@@ -1,15 +1,9 @@
-using Firebase.Database.Streaming;
-using Ixviro;
 using Ixviro.Common;
-using Ixviro.Helpers;
-using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
