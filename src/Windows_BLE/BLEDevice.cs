@@ -1217,9 +1217,9 @@ namespace Windows_BLE
                 {
                     if (bpLogRecordMode == BPDataLogRecordMode.FIFO && bpLogDataLength == bpLogDataLengthLimit)
                     {
-                        System.DateTime foo = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                        double bar = (double)(DateTime.UtcNow - foo).TotalSeconds;
-                        timeStart = bar - BPLogInterval * this.bpLogDataLength;
+                        System.DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+                        double nowUnixSeconds = (DateTime.UtcNow - unixEpoch).TotalSeconds;
+                        timeStart = nowUnixSeconds - BPLogInterval * this.bpLogDataLength;
                     }
                 }
 
@@ -1270,9 +1270,9 @@ namespace Windows_BLE
                 {
                     if (bpLogRecordMode == BPDataLogRecordMode.FIFO && bpLogDataLength == bpLogDataLengthLimit)
                     {
-                        System.DateTime foo = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                        double bar = (double)(DateTime.UtcNow - foo).TotalSeconds;
-                        timeStart = bar - BPLogInterval * this.bpLogDataLength;
+                        System.DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+                        double nowUnixSeconds = (DateTime.UtcNow - unixEpoch).TotalSeconds;
+                        timeStart = nowUnixSeconds - BPLogInterval * this.bpLogDataLength;
                     }
                 }
 
