@@ -981,7 +981,7 @@ namespace Windows_BLE
             {
                 var remainingSeconds = (bpLogDataLengthLimit - bpLogDataLength) * BPLogInterval;
                 double hrs = Math.Floor(remainingSeconds / 3600d);
-                double mins = Math.Floor((float)(remainingSeconds % 3600) / 60d);
+                double mins = Math.Floor((remainingSeconds % 3600) / 60d);
                 double secs = remainingSeconds - hrs * 3600 - mins * 60;
                 return Convert.ToInt32(hrs).ToString() + " Hrs " + Convert.ToInt32(mins).ToString() + " Mins " + Convert.ToInt32(secs).ToString() + " Secs";
             }
