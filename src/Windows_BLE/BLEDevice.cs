@@ -1468,7 +1468,7 @@ namespace Windows_BLE
             this.addressType = 0x00;
             this.connectionIndex = 0x00;
             this.deviceType = 0x00;
-            this.deviceState = 0;
+            this.deviceState = BLEManager.STATE_STANDBY;
             this.dataRate = 1;
             this.workingMode = 0;
             this.w2Command = 0;
