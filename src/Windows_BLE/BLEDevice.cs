@@ -1,15 +1,9 @@
-using Firebase.Database.Streaming;
-using Ixviro;
 using Ixviro.Common;
-using Ixviro.Helpers;
-using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -987,7 +981,7 @@ namespace Windows_BLE
             {
                 var remainingSeconds = (bpLogDataLengthLimit - bpLogDataLength) * BPLogInterval;
                 double hrs = Math.Floor(remainingSeconds / 3600d);
-                double mins = Math.Floor((float)(remainingSeconds % 3600) / 60d);
+                double mins = Math.Floor((remainingSeconds % 3600) / 60d);
                 double secs = remainingSeconds - hrs * 3600 - mins * 60;
                 return Convert.ToInt32(hrs).ToString() + " Hrs " + Convert.ToInt32(mins).ToString() + " Mins " + Convert.ToInt32(secs).ToString() + " Secs";
             }
@@ -1223,9 +1217,9 @@ namespace Windows_BLE
                 {
                     if (bpLogRecordMode == BPDataLogRecordMode.FIFO && bpLogDataLength == bpLogDataLengthLimit)
                     {
-                        System.DateTime foo = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                        double bar = (double)(DateTime.UtcNow - foo).TotalSeconds;
-                        timeStart = bar - BPLogInterval * this.bpLogDataLength;
+                        System.DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+                        double nowUnixSeconds = (DateTime.UtcNow - unixEpoch).TotalSeconds;
+                        timeStart = nowUnixSeconds - BPLogInterval * this.bpLogDataLength;
                     }
                 }
 
@@ -1276,9 +1270,9 @@ namespace Windows_BLE
                 {
                     if (bpLogRecordMode == BPDataLogRecordMode.FIFO && bpLogDataLength == bpLogDataLengthLimit)
                     {
-                        System.DateTime foo = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                        double bar = (double)(DateTime.UtcNow - foo).TotalSeconds;
-                        timeStart = bar - BPLogInterval * this.bpLogDataLength;
+                        System.DateTime unixEpoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+                        double nowUnixSeconds = (DateTime.UtcNow - unixEpoch).TotalSeconds;
+                        timeStart = nowUnixSeconds - BPLogInterval * this.bpLogDataLength;
                     }
                 }
 
@@ -1474,7 +1468,7 @@ namespace Windows_BLE
             this.addressType = 0x00;
             this.connectionIndex = 0x00;
             this.deviceType = 0x00;
-            this.deviceState = 0;
+            this.deviceState = BLEManager.STATE_STANDBY;
             this.dataRate = 1;
             this.workingMode = 0;
             this.w2Command = 0;
