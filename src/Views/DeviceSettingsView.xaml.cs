@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 using Ixviro.Common;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
-using Ixviro.Views;
 using WPFCustomMessageBox;
 using Windows_BLE;
 
