@@ -1175,8 +1175,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW9SensitivityUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW9SensitivityUUID;
                     float[] fData = { BLEDevice.w9Sensitivity };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1196,8 +1195,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW9CapacityUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW9CapacityUUID;
                     float[] fData = { BLEDevice.w9Capacity };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1217,8 +1215,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDBLEndicatorCosAngleUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDBLEndicatorCosAngleUUID;
                     float[] fData = { BLEDevice.blendicatorCosAngle };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1238,8 +1235,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW10UnitUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW10UnitUUID;
                     char[] array = BLEDevice.w10Unit.ToCharArray();
                     byte[] data = Encoding.UTF8.GetBytes(BLEDevice.w10Unit);
                     data = AddByteToArray(data, (byte)data.Length);
