@@ -1350,8 +1350,8 @@ namespace Ixviro.Views
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
                     byte[] UUID = BLEDevice.BLEManager.VibeSenseDataRateCharUUID;
-                    uint UintValue = (uint)BLEDevice.fft.samplingRateIndex;
-                    uint[] Data = { UintValue };
+                    uint samplingRateIndex = (uint)BLEDevice.fft.samplingRateIndex;
+                    uint[] Data = { samplingRateIndex };
                     byte[] byteArray = new byte[1];
                     Buffer.BlockCopy(Data, 0, byteArray, 0, 1);
                     BLEDevice.BLEManager.BLEWriteToDevice(bleDeviceIndex, UUID, byteArray);
@@ -1371,8 +1371,8 @@ namespace Ixviro.Views
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
                     byte[] UUID = BLEDevice.BLEManager.VibeSenseDataLengthCharUUID;
-                    uint UintValue = (uint)BLEDevice.fft.dataLengthIndex;
-                    uint[] Data = { UintValue };
+                    uint dataLengthIndex = (uint)BLEDevice.fft.dataLengthIndex;
+                    uint[] Data = { dataLengthIndex };
                     byte[] byteArray = new byte[1];
                     Buffer.BlockCopy(Data, 0, byteArray, 0, 1);
                     BLEDevice.BLEManager.BLEWriteToDevice(bleDeviceIndex, UUID, byteArray);
