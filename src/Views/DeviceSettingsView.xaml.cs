@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 using Ixviro.Common;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
-using Ixviro.Views;
 using WPFCustomMessageBox;
 using Windows_BLE;
 
@@ -1179,8 +1175,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW9SensitivityUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW9SensitivityUUID;
                     float[] fData = { BLEDevice.w9Sensitivity };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1200,8 +1195,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW9CapacityUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW9CapacityUUID;
                     float[] fData = { BLEDevice.w9Capacity };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1221,8 +1215,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDBLEndicatorCosAngleUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDBLEndicatorCosAngleUUID;
                     float[] fData = { BLEDevice.blendicatorCosAngle };
                     byte[] byteArray = new byte[fData.Length * 4];
                     Buffer.BlockCopy(fData, 0, byteArray, 0, byteArray.Length);
@@ -1242,8 +1235,7 @@ namespace Ixviro.Views
                 {
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
-                    byte[] UUID = BLEDevice.BLEManager.BMDDataRateUUID;
-                    UUID = BLEDevice.BLEManager.BMDW10UnitUUID;
+                    byte[] UUID = BLEDevice.BLEManager.BMDW10UnitUUID;
                     char[] array = BLEDevice.w10Unit.ToCharArray();
                     byte[] data = Encoding.UTF8.GetBytes(BLEDevice.w10Unit);
                     data = AddByteToArray(data, (byte)data.Length);
@@ -1358,8 +1350,8 @@ namespace Ixviro.Views
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
                     byte[] UUID = BLEDevice.BLEManager.VibeSenseDataRateCharUUID;
-                    uint UintValue = (uint)BLEDevice.fft.samplingRateIndex;
-                    uint[] Data = { UintValue };
+                    uint samplingRateIndex = (uint)BLEDevice.fft.samplingRateIndex;
+                    uint[] Data = { samplingRateIndex };
                     byte[] byteArray = new byte[1];
                     Buffer.BlockCopy(Data, 0, byteArray, 0, 1);
                     BLEDevice.BLEManager.BLEWriteToDevice(bleDeviceIndex, UUID, byteArray);
@@ -1379,8 +1371,8 @@ namespace Ixviro.Views
                     var device = BLEDevice.BLEManager.bleDevices.FirstOrDefault(x => x.deviceAddress == BLEDevice.deviceAddress);
                     int bleDeviceIndex = BLEDevice.BLEManager.bleDevices.IndexOf(device);
                     byte[] UUID = BLEDevice.BLEManager.VibeSenseDataLengthCharUUID;
-                    uint UintValue = (uint)BLEDevice.fft.dataLengthIndex;
-                    uint[] Data = { UintValue };
+                    uint dataLengthIndex = (uint)BLEDevice.fft.dataLengthIndex;
+                    uint[] Data = { dataLengthIndex };
                     byte[] byteArray = new byte[1];
                     Buffer.BlockCopy(Data, 0, byteArray, 0, 1);
                     BLEDevice.BLEManager.BLEWriteToDevice(bleDeviceIndex, UUID, byteArray);
