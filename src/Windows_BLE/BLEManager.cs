@@ -457,8 +457,8 @@ namespace Windows_BLE
                             bool enableFilter = true;
                             if (Globals.MainViewModel.Settings.IsDeviceFilterOn)
                             {
-                                string[] activationStringLines = Globals.MainViewModel.Settings.DeviceFilterString.Split(Environment.NewLine.ToCharArray());
-                                if (!activationStringLines.Contains(deviceName))
+                                string[] deviceFilterLines = Globals.MainViewModel.Settings.DeviceFilterString.Split(Environment.NewLine.ToCharArray());
+                                if (!deviceFilterLines.Contains(deviceName))
                                 {
                                     enableFilter = false;
                                 }
