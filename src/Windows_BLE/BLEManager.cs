@@ -1,925 +1,699 @@
 using Bluegiga.BLE.Events.Connection;
-using Bluegiga.BLE.Events.ATTClient;
 using Bluegiga.BLE.Events.GAP;
-using Bluegiga.BLE.Responses.Connection;
-using System;
-using System.Windows;
-using System.Collections.Generic;
-using System.IO.Ports;
-using System.Text;
 using Ixviro.Common;
-using System.Linq;
 using Ixviro.SoftwareLog;
-using System.Windows.Media.TextFormatting;
-using System.Threading;
-using Bluegiga.BLE.Events;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO.Ports;
+using System.Linq;
+using System.Timers;
+using System.Windows;
+using System.Windows.Threading;
+using Timer = System.Timers.Timer;
 
 namespace Windows_BLE
 {
-    public partial class BLEManager : BindableBase
+    public partial class BLEManager : Ixviro.Common.BindableBase
     {
-        // event delegates and event callbacks (to notify whoever uses this class)
+        public List<string> activationCodes { get; set; }
+        public SerialPort port { get; set; }
+				
+		public int tag;
 
-        public delegate void AllDeviceConnectedHandler();
-        public event AllDeviceConnectedHandler AllDeviceConnectedCallback;
+        public const int STATE_STANDBY = 0;
+        public const int STATE_SCANNING = 1;
+        public const int STATE_CONNECTING = 2;
+        public const int STATE_FINDING_SERVICES = 3;
+        public const int STATE_FINDING_ATTRIBUTES = 4;
+        public const int STATE_UPDATING_INFORMATION = 5;
+        public const int STATE_LISTENING_MEASUREMENTS = 6;
 
-        public delegate void DeviceConnectedHandler(int tag, int deviceIndex);
-        public event DeviceConnectedHandler DeviceConnectionCallback;
-
-        public delegate void UpdateValueHandler(int tag, int deviceIndex, BLEDevice device);
-        public event UpdateValueHandler UpdateValueCallback;
-
-        public delegate void DeviceDisconnectedHandler(int tag, int deviceIndex);
-        public event DeviceDisconnectedHandler DeviceDisconnectCallback;
-
-        public delegate void RSSIUpdatedHandler(int tag, int deviceIndex);
-        public event RSSIUpdatedHandler RSSIUpdatedCallback;
-
-        public delegate void BatteryUpdatedHandler(int tag, int deviceIndex);
-        public event BatteryUpdatedHandler BatteryUpdatedCallback;
-
-        public delegate void ConnectionLimitUpdatedHandler(int tag);
-        public event ConnectionLimitUpdatedHandler ConnectionLimitUpdatedCallback;
-
-        public delegate void BPDataLogRawDataUpdatedHandler(int tag, int deviceIndex);
-        public event BPDataLogRawDataUpdatedHandler BPDataLogRawDataUpdatedCallback;
-
-        public delegate void BPDataLogStatusUpdatedHandler(int tag, int deviceIndex);
-        public event BPDataLogStatusUpdatedHandler BPDataLogStatusUpdatedCallback;
-
-        public delegate void BPDataLogInfoUpdatedHandler(int tag, int deviceIndex);
-        public event BPDataLogInfoUpdatedHandler BPDataLogInfoUpdatedCallback;
-
-        public delegate void CalculateFFTHandler(int tag, int deviceIndex);
-        public event CalculateFFTHandler CalculateFFTCallback;
-
-        public void BLEUpdateBattery(int deviceIndex)
+        public bool isAttached
         {
-            //queries the selected BLE device to get battery voltage
+            get
+            {
+                return _isAttached;
+            }
+
+            set
+            {
+                if (_isAttached != value)
+                {
+                    _isAttached = value;
+                    OnPropertyChanged("isAttached");
+                }
+            }
+        }
+
+        int _connectedSensorCount = 0;
+        public int connectedSensorCount
+        {
+            get
+            {
+                return _connectedSensorCount;
+            }
+
+            set
+            {
+                if (_connectedSensorCount != value)
+                {
+                    _connectedSensorCount = value;
+                    OnPropertyChanged("connectedSensorCount");
+                }
+            }
+        }
+
+        public int connectionLimit = 9999;
+
+        int _ReadingUnit;
+        public int ReadingUnit
+        {
+            get
+            {
+                return _ReadingUnit;
+            }
+
+            set
+            {
+                if (_ReadingUnit != value)
+                {
+                    _ReadingUnit = value;
+                    OnPropertyChanged("ReadingUnit");
+                }
+            }
+        }
+
+        float _Resolution;
+        public float Resolution
+        {
+            get
+            {
+                return _Resolution;
+            }
+
+            set
+            {
+                if (_Resolution != value)
+                {
+                    _Resolution = value;
+                    OnPropertyChanged("Resolution");
+                }
+            }
+        }
+
+        int _PressureUnit;
+        public int PressureUnit
+        {
+            get
+            {
+                return _PressureUnit;
+            }
+
+            set
+            {
+                if (_PressureUnit != value)
+                {
+                    _PressureUnit = value;
+                    OnPropertyChanged("PressureUnit");
+                }
+            }
+        }
+
+        float _PressureFactor1;
+        public float PressureFactor1
+        {
+            get
+            {
+                return _PressureFactor1;
+            }
+
+            set
+            {
+                if (_PressureFactor1 != value)
+                {
+                    _PressureFactor1 = value;
+                    OnPropertyChanged("PressureFactor1");
+                }
+            }
+        }
+
+        float _PressureFactor2;
+        public float PressureFactor2
+        {
+            get
+            {
+                return _PressureFactor2;
+            }
+
+            set
+            {
+                if (_PressureFactor2 != value)
+                {
+                    _PressureFactor2 = value;
+                    OnPropertyChanged("PressureFactor2");
+                }
+            }
+        }
+
+        int _RotationAngle;
+        public int RotationAngle
+        {
+            get
+            {
+                return _RotationAngle;
+            }
+
+            set
+            {
+                if (_RotationAngle != value)
+                {
+                    _RotationAngle = value;
+                    OnPropertyChanged("RotationAngle");
+                }
+            }
+        }
+
+        int _RotationDirection;
+        public int RotationDirection
+        {
+            get
+            {
+                return _RotationDirection;
+            }
+
+            set
+            {
+                if (_RotationDirection != value)
+                {
+                    _RotationDirection = value;
+                    OnPropertyChanged("RotationDirection");
+                }
+            }
+        }
+
+        int _LaserDataRate;
+        public int LaserDataRate
+        {
+            get
+            {
+                return _LaserDataRate;
+            }
+
+            set
+            {
+                if (_LaserDataRate != value)
+                {
+                    _LaserDataRate = value;
+                    OnPropertyChanged("LaserDataRate");
+                }
+            }
+        }
+
+        int _LoadCellUnit;
+        public int LoadCellUnit
+        {
+            get
+            {
+                return _LoadCellUnit;
+            }
+
+            set
+            {
+                if (_LoadCellUnit != value)
+                {
+                    _LoadCellUnit = value;
+                    OnPropertyChanged("LoadCellUnit");
+                }
+            }
+        }
+
+        int _LoadUnit;
+        public int LoadUnit
+        {
+            get
+            {
+                return _LoadUnit;
+            }
+
+            set
+            {
+                if (_LoadUnit != value)
+                {
+                    _LoadUnit = value;
+                    OnPropertyChanged("LoadUnit");
+                }
+            }
+        }
+
+        int _AngleSensor;
+        public int AngleSensor
+        {
+            get
+            {
+                return _AngleSensor;
+            }
+
+            set
+            {
+                if (_AngleSensor != value)
+                {
+                    _AngleSensor = value;
+                    OnPropertyChanged("AngleSensor");
+                }
+            }
+        }
+
+        int _PressureReading;
+        public int PressureReading
+        {
+            get
+            {
+                return _PressureReading;
+            }
+
+            set
+            {
+                if (_PressureReading != value)
+                {
+                    _PressureReading = value;
+                    OnPropertyChanged("PressureReading");
+                }
+            }
+        }
+
+        int _LaserUnit;
+        public int LaserUnit
+        {
+            get
+            {
+                return _LaserUnit;
+            }
+
+            set
+            {
+                if (_LaserUnit != value)
+                {
+                    _LaserUnit = value;
+                    OnPropertyChanged("LaserUnit");
+                }
+            }
+        }
+
+        int _AngleUnit;
+        public int AngleUnit
+        {
+            get
+            {
+                return _AngleUnit;
+            }
+
+            set
+            {
+                if (_AngleUnit != value)
+                {
+                    _AngleUnit = value;
+                    OnPropertyChanged("AngleUnit");
+                }
+            }
+        }
+
+        int _TemperatureUnit;
+        public int TemperatureUnit
+        {
+            get
+            {
+                return _TemperatureUnit;
+            }
+
+            set
+            {
+                if (_TemperatureUnit != value)
+                {
+                    _TemperatureUnit = value;
+                    OnPropertyChanged("TemperatureUnit");
+                }
+            }
+        }
+
+        int _ConnectionTimeout;
+        public int ConnectionTimeout
+        {
+            get
+            {
+                return _ConnectionTimeout;
+            }
+
+            set
+            {
+                if (_ConnectionTimeout != value)
+                {
+                    _ConnectionTimeout = value;
+                    OnPropertyChanged("ConnectionTimeout");
+                }
+            }
+        }
+
+        public void GAPScanResponseEvent(object sender, ScanResponseEventArgs e)
+        {
+            String address = ByteArrayToHexString(e.sender);
+            if (Globals.MainViewModel.Settings.GaugeWorkingMode == GaugeWorkingModeEnum.Advertising)
+            {
+                if (e.data.Length > 3)
+                {
+                    GAPScanResponse tempScanResponse = ParseScanResponse(e.data);
+                    BLEDevice temp = bleDevices.FirstOrDefault(dt => dt.deviceAddress == address);
+
+                    if (temp == null)
+                    {
+                        if (tempScanResponse.deviceName.Length > 0)   //add only unique devices with device name
+                        {
+                            if (tempScanResponse.deviceName.Contains("BluePSI") || tempScanResponse.deviceName.Contains("BlueDial"))
+                            {
+                                temp = new BLEDevice();
+                                temp.CanClose = false;
+                                temp.deviceName = tempScanResponse.deviceName;
+                                temp.deviceAddress = address;
+                                bleDevices.Add(temp);
+                                DeviceConnectionCallback(tag, bleDevices.Count - 1);
+                                connectedSensorCount++;
+                            }
+                        }
+                    }
+                    if (temp == null) return;
+
+                    if (tempScanResponse.manufacturerData.Length > 5)
+                    {
+                        temp.manufacturerData = tempScanResponse.manufacturerData;
+                        byte[] tempArray = { temp.manufacturerData[2], temp.manufacturerData[3], temp.manufacturerData[4], temp.manufacturerData[5] };
+                        float tempValue = BitConverter.ToSingle(tempArray, 0);
+                        temp.readingOriginal = tempValue - temp.readingRef;
+                        temp.reading = temp.readingOriginal;
+                        temp.rssi = e.rssi;
+                        if (temp.deviceName.Contains("BluePSI"))
+                        {
+                            temp.unit = "psi";
+                            if (temp.manufacturerData.Length > 8)
+                            {
+                                temp.batteryLevel = temp.manufacturerData[8];
+                            }
+                        }
+                        else if (temp.deviceName.Contains("BlueDial"))
+                        {
+                            if (temp.manufacturerData.Length > 7)
+                            {
+                                temp.unit = (temp.manufacturerData[6] == 0) ? "mm" : "inch";
+                                temp.batteryLevel = temp.manufacturerData[7];
+                            }
+                        }
+                        int deviceIndex = bleDevices.IndexOf(temp);
+                        UpdateValueCallback(tag, deviceIndex, null);
+                        BLEUpdateRSSI(deviceIndex);
+                        BLEUpdateBattery(deviceIndex);
+                    }
+                }
+            }
+            if (e.packet_type == 0x00 && e.address_type == 0x00 || e.packet_type == 4 && e.address_type == 0x00 || e.packet_type == 0x00 && e.address_type == 0x01)
+            {
+                if (!addressList.Contains(address))
+                {
+                    if (e.data.Length > 3)
+                    {
+                        GAPScanResponse newScanResponse = ParseScanResponse(e.data);
+                        string deviceName = newScanResponse.deviceName;
+
+                        if (newScanResponse.manufacturerData.Length > 0)
+                        {
+                            string MFData = ByteArrayToHexString(newScanResponse.manufacturerData);
+                            String res = ConvertHex(MFData);
+                            if (res.Contains("01T27K1063"))
+                            {
+                                deviceName = "GLM165-27C x" + res.Substring(res.Length - 4);
+                            }
+                            if (res.Contains("01U27K1063"))
+                            {
+                                deviceName = "GLM165-27CG x" + res.Substring(res.Length - 4);
+                            }
+                        }
+
+                        if (deviceName.Contains("TESS"))
+                        {
+                            string hw = address.Substring(3, 2);
+                            string id = address.Substring(0, 2);
+                            hw = hw.ToUpper();
+                            id = id.ToUpper();
+                            deviceName = "BluePSI" + hw + id;
+                        }
+
+                        if (deviceName.Contains("Uno") || deviceName.Contains("Bean") || deviceName.Contains("WiMER")
+                            || deviceName.Contains("BlueDial") || deviceName.Contains("BluePSI") || deviceName.Contains("ndicator")
+                            || deviceName.Contains("Heart") || deviceName.Contains("Galaxy") || deviceName.Contains("Moto")
+                            || deviceName.Contains("BPRO") || deviceName.Contains("BlueAngle") || deviceName.Contains("DWL")
+                            || deviceName.Contains("Bosch") || deviceName.Contains("BlueTak") || deviceName.Contains("BlueTP")
+                            || deviceName.Contains("GLM") || deviceName.Contains("SY3") || deviceName.Contains("VibeSense")
+                            || deviceName.Contains("BluePot") || deviceName.Contains("SY2") || newScanResponse.UUID.SequenceEqual(CrosbyDataServiceUUID)
+                            || deviceName.Contains("850019")|| deviceName.Contains("DISTO"))
+                        {
+                            bool enableFilter = true;
+                            if (Globals.MainViewModel.Settings.IsDeviceFilterOn)
+                            {
+                                string[] deviceFilterLines = Globals.MainViewModel.Settings.DeviceFilterString.Split(Environment.NewLine.ToCharArray());
+                                if (!deviceFilterLines.Contains(deviceName))
+                                {
+                                    enableFilter = false;
+                                }
+                            }
+                            if (enableFilter)
+                            {
+                                addressList.Add(address);
+                                loadCellList.Add(newScanResponse.UUID.SequenceEqual(CrosbyDataServiceUUID));
+                                Application.Current.Dispatcher.Invoke(
+                          DispatcherPriority.Normal,
+                          new Action(
+                           () => deviceListAddCallback(deviceName)));
+                                addressTypeList.Add(e.address_type);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        public void ConnectionStatusEvent(object sender, StatusEventArgs e)
+        {
             try
             {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
+                string display_str = String.Format("ble_evt_connection_status: connection=" + e.connection + ", flags=" + e.flags +
+                   ", address=[ " + ByteArrayToHexString(e.address)
+                    + "], address_type=" + e.address_type + ", conn_interval=" + e.conn_interval +
+                   ", timeout=" + e.timeout + ", latency=" + e.latency + ", bonding=" + e.bonding + "\r\n");
 
-                    if (tempDevice.deviceType == 0) //this is a direct feed device, so just use the latest transmitter battery voltage (as received in the advertisement packet)
+                if (e.flags == 0x09)
+                {
+                    for (int i = 0; i < bleDevices.Count; i++)
                     {
-                        BatteryUpdatedCallback(tag, deviceIndex);
+                        BLEDevice tempDevice = bleDevices[i];
+                        if (tempDevice.connectionIndex == e.connection)
+                        {
+                            tempDevice.connInterval = (e.conn_interval * 1.25);
+                            break;
+                        }
+                    }
+                }
+                if ((e.flags & 0x05) == 0x05)
+                {
+                    bool isnew = true;
+                    int existingDeviceIndex = -1;
+                    for (int i = 0; i < bleDevices.Count; i++)
+                    {
+                        BLEDevice tempDevice = bleDevices[i];
+                        if (tempDevice.connectionIndex == e.connection)
+                        {
+                            isnew = false;
+                            existingDeviceIndex = i;
+                            break;
+                        }
+                    }
+
+                    if (isnew)
+                    {
+                        byte[] cmd = bglib.BLECommandATTClientReadByGroupType(e.connection, 0x0001, 0xFFFF, new byte[] { 0x00, 0x28 });
+                        SendCommandToBGLib(port, cmd);
+
+                        int index = -1;
+                        for (int i = 0; i < deviceConnectionList.Count; i++)
+                        {
+                            if (deviceConnectionList[i].deviceAddress.Equals(ByteArrayToHexString(e.address)))
+                            {
+                                index = i;
+                                break;
+                            }
+                        }
+                        if (index >= 0)
+                        {
+                            BLEDevice temp = new BLEDevice();
+                            temp.deviceName = deviceConnectionList[index].deviceName;
+                            temp.connectionIndex = e.connection;
+                            temp.deviceAddress = ByteArrayToHexString(e.address);
+                            temp.addressType = e.address_type;
+                            temp.deviceState = STATE_FINDING_SERVICES;
+                            bleDevices.Add(temp);
+                            DeviceConnectionCallback(tag, bleDevices.Count - 1);
+                            connectedSensorCount++;
+                        }
                     }
                     else
                     {
-                        for (int i = 0; i < tempDevice.services.Count; i++)
+                        BLEDevice tempDevice = bleDevices[existingDeviceIndex];
+                        tempDevice.isReconnected = true;
+                        if (tempDevice.isReconnected)
                         {
-                            BLEService tempService = tempDevice.services[i];
-
-                            if (tempService.UUID.SequenceEqual(BatteryServiceUUID))
-                            {
-                                for (int j = 0; j < tempService.characteristics.Count; j++)
-                                {
-                                    BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                                    if (tempCharacteristic.UUID.SequenceEqual(BatteryCharUUID))
-                                    {
-                                        byte[] queryData = bglib.BLECommandATTClientReadByHandle(tempDevice.connectionIndex, tempCharacteristic.handle);
-                                        SendCommandToBGLib(port, queryData);
-                                    }
-                                }
-                            }
-                            if (tempService.UUID.SequenceEqual(TESSBatteryServiceUUID))
-                            {
-                                for (int j = 0; j < tempService.characteristics.Count; j++)
-                                {
-                                    BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                                    if (tempCharacteristic.UUID.SequenceEqual(TESSBatteryCharUUID))
-                                    {
-                                        byte[] queryData = bglib.BLECommandATTClientReadByHandle(tempDevice.connectionIndex, tempCharacteristic.handle);
-                                        SendCommandToBGLib(port, queryData);
-                                    }
-                                }
-                            }
-                            if (tempService.UUID.SequenceEqual(CrosbyDataServiceUUID))
-                            {
-                                for (int j = 0; j < tempService.characteristics.Count; j++)
-                                {
-                                    BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                                    if (tempCharacteristic.UUID.SequenceEqual(CrosbyBatteryCharUUID))
-                                    {
-                                        byte[] queryData = bglib.BLECommandATTClientReadByHandle(tempDevice.connectionIndex, tempCharacteristic.handle);
-                                        SendCommandToBGLib(port, queryData);
-                                    }
-                                }
-                            }
+                            tempDevice.reconnectTimer.Dispose();
                         }
-                    }                    
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void ZeroDevice(int deviceIndex)
-        {
-            //zeroes out a BLE device's readings (very useful when using the TESS force sensors), so that one can take a real weight measurement
-            try
-            {
-                if (deviceIndex >= 0 && deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    if (tempDevice.isZeroed)
-                    {
-                        tempDevice.readingRef = 0;
-                    }
-                    else
-                    {
-                        tempDevice.readingRef = tempDevice.readingOriginal;
-                    }
-
-                    tempDevice.isZeroed = !tempDevice.isZeroed;
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-
-        public void ZeroDevice1(int deviceIndex)
-        {
-            //zeroes out a BLE device's readings (very useful when using the TESS force sensors), so that one can take a real weight measurement
-            try
-            {
-                if (deviceIndex >= 0 && deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    if (tempDevice.isZeroed1)
-                    {
-                        tempDevice.readingRef1 = 0;
-                    }
-                    else
-                    {
-                        tempDevice.readingRef1 = tempDevice.readingOriginal1;
-                    }
-
-                    tempDevice.isZeroed1 = !tempDevice.isZeroed1;
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BLEWriteToDevice(int deviceIndex, byte[] UUID, byte[] data)
-        {
-            //searches a BLE device for a characteristic matching the UUID, and writes the supplied data to the characteristic
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    for (int i = 0; i < tempDevice.services.Count; i++)
-                    {
-                        BLEService tempService = tempDevice.services[i];
-
-                        for (int j = 0; j < tempService.characteristics.Count; j++)
+                        if (tempDevice.deviceState == STATE_LISTENING_MEASUREMENTS)
                         {
-                            BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                            if (tempCharacteristic.UUID.SequenceEqual(UUID))
+                            for (int i = 0; i < tempDevice.services.Count; i++)
                             {
-                                byte[] q = bglib.BLECommandATTClientAttributeWrite(tempDevice.connectionIndex, tempCharacteristic.handle, data);
-                                SendCommandToBGLib(port, q);
-                            }
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BLEReadCharacteristic(int deviceIndex, byte[] UUID)
-        {
-            //searches a BLE device for a characteristic matching the UUID, and queries for a value
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    for (int i = 0; i < tempDevice.services.Count; i++)
-                    {
-                        BLEService tempService = tempDevice.services[i];
-
-                        for (int j = 0; j < tempService.characteristics.Count; j++)
-                        {
-                            BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                            if (tempCharacteristic.UUID.SequenceEqual(UUID))
-                            {
-                                byte[] queryData = bglib.BLECommandATTClientReadByHandle(tempDevice.connectionIndex, tempCharacteristic.handle);
-                                SendCommandToBGLib(port, queryData);
-                            }
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void SwitchLaser(int deviceIndex)
-        {
-            //switches the BLE device's laser distance meter (to work with a Bosch or Leica laser module)
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.isLaserOn = !tempDevice.isLaserOn; //toggle the laser on/off (using the class variable)
-
-                    if (tempDevice.isLaserOn) //time to perform a laser measurement (shared command amongst both)
-                    {
-                        for (int i = 0; i < tempDevice.services.Count; i++)
-                        {
-                            BLEService tempService = tempDevice.services[i];
-
-                            if (tempService.UUID.SequenceEqual(BoschGLMDataServiceUUID) || tempService.UUID.SequenceEqual(BoschGLMDataServiceUUID2)) //write to the Bosch branded laser module
-                            {
-                                for (int j = 0; j < tempService.characteristics.Count; j++)
+                                BLEService tempService = tempDevice.services[i];
+                                if (tempService.UUID.SequenceEqual(BeanDataServiceUUID) || tempService.UUID.SequenceEqual(BMDDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BMDPressureDataServiceUUID) || tempService.UUID.SequenceEqual(BMDPressureDataLogServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BMDProtractorServiceUUID) || tempService.UUID.SequenceEqual(TESSDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(RFDuinoDataServiceUUID) || tempService.UUID.SequenceEqual(HeartRateServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BMDW5DataServiceUUID) || tempService.UUID.SequenceEqual(BMDW9DataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(CrosbyDataServiceUUID) || tempService.UUID.SequenceEqual(DigiPasDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BoschGLMDataServiceUUID) || tempService.UUID.SequenceEqual(BoschGLMDataServiceUUID2)
+                                    || tempService.UUID.SequenceEqual(BMDTachDataServiceUUID) || tempService.UUID.SequenceEqual(BMDThermoDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BPRODataServiceUUID) || tempService.UUID.SequenceEqual(SylvacDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(WiMERHF500DataServiceUUID) || tempService.UUID.SequenceEqual(VibeSenseServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BluePotDataServiceUUID) || tempService.UUID.SequenceEqual(BMDW11DataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BMDW10DataServiceUUID) || tempService.UUID.SequenceEqual(BMDDataLogServiceUUID)
+                                    || tempService.UUID.SequenceEqual(BMDW12DataServiceUUID) || tempService.UUID.SequenceEqual(BMDBLEndicatorDataServiceUUID)
+                                    || tempService.UUID.SequenceEqual(SoundMeterServiceUUID) || tempService.UUID.SequenceEqual(LeicaLaserDataServiceUUID))
                                 {
-                                    BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                                    if (tempCharacteristic.UUID.SequenceEqual(BoschGLMDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BoschGLMDataCharUUID2))
+                                    for (int j = 0; j < tempService.characteristics.Count; j++)
                                     {
-                                        System.Threading.Timer timer = null;
-
-                                        timer = new System.Threading.Timer(obj =>
+                                        BLECharacteristic tempCharacteristic = tempService.characteristics[j];
+                                        if (tempCharacteristic.UUID.SequenceEqual(BeanDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDPressureDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDPressureDataLogRawCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDPressureDataLogStatusCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDProtractorCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(TESSDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(RFDuinoDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(HeartRateCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDW5DataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDW9DataCharUUID) || tempCharacteristic.UUID.SequenceEqual(CrosbyDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(DigiPasDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(VibeSenseRawDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDTachDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDThermoDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BPRODataCharUUID) || tempCharacteristic.UUID.SequenceEqual(SylvacDataCharRXUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(WiMERHF500DataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BluePotDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDW11DataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDW10DataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDDataLogRawCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDDataLogStatusCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(BMDW12DataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BMDBLEndicatorDataCharUUID)
+                                            || tempCharacteristic.UUID.SequenceEqual(SoundMeterReadingCharUUID))
                                         {
-                                            byte[] q = { 0xC0, 0x41, 0x00, 0x96 }; //perform the measurement, and store the result (using the deprecated function for offline recording)
-                                            byte[] d = bglib.BLECommandATTClientAttributeWrite(tempDevice.connectionIndex, tempCharacteristic.handle, q);
-                                            SendCommandToBGLib(port, d);
-                                            timer.Dispose();
-
-                                        }, null, 1500, System.Threading.Timeout.Infinite); //need to wait a bit for the first command to complete         
-                                    }
-                                }
-                            }
-
-                            if (tempService.UUID.SequenceEqual(LeicaLaserDataServiceUUID)) //write to the Leica branded laser module
-                            {
-                                for (int j = 0; j < tempService.characteristics.Count; j++)
-                                {
-                                    BLECharacteristic tempCharacteristic = tempService.characteristics[j];
-
-                                    if (tempCharacteristic.UUID.SequenceEqual(LeicaLaserControlCharUUID))
-                                    {
-                                        System.Threading.Timer timer = null;
-
-                                        timer = new System.Threading.Timer(obj =>
+                                            byte[] cmd = bglib.BLECommandATTClientAttributeWrite(e.connection, tempCharacteristic.handle_ccc, new byte[] { 0x01, 0x00 });
+                                            SendCommandToBGLib(port, cmd);
+                                        }
+                                        if (tempCharacteristic.UUID.SequenceEqual(BoschGLMDataCharUUID) || tempCharacteristic.UUID.SequenceEqual(BoschGLMDataCharUUID2))
                                         {
-                                            byte[] q = { 0x67 };
-                                            byte[] d = bglib.BLECommandATTClientAttributeWrite(tempDevice.connectionIndex, tempCharacteristic.handle, q);
-                                            SendCommandToBGLib(port, d);
-                                            timer.Dispose();
-
-                                        }, null, 1500, System.Threading.Timeout.Infinite);
+                                            byte[] cmd = bglib.BLECommandATTClientAttributeWrite(e.connection, tempCharacteristic.handle_ccc, new byte[] { 0x02, 0x00 });
+                                            SendCommandToBGLib(port, cmd);
+                                            if (tempDevice.isLaserOn)
+                                            {
+                                                System.Threading.Timer timer = null;
+                                                timer = new System.Threading.Timer((obj) =>
+                                                {
+                                                    byte[] buff = { 0xc0, 0x41, 0x00, 0x96 };
+                                                    cmd = bglib.BLECommandATTClientAttributeWrite(tempDevice.connectionIndex, tempCharacteristic.handle, buff);
+                                                    SendCommandToBGLib(port, cmd);
+                                                    timer.Dispose();
+                                                }, null, 500, System.Threading.Timeout.Infinite);
+                                            }
+                                        }
+                                        if (tempCharacteristic.UUID.SequenceEqual(LeicaLaserDataCharUUID))
+                                        {
+                                            byte[] cmd = bglib.BLECommandATTClientAttributeWrite(e.connection, tempCharacteristic.handle_ccc, new byte[] { 0x02, 0x00 });//Indications
+                                            SendCommandToBGLib(port, cmd);
+                                        }
+                                        if (tempCharacteristic.UUID.SequenceEqual(LeicaLaserControlCharUUID))
+                                        {
+                                            if (tempDevice.isLaserOn)
+                                            {
+                                                System.Threading.Timer timer = null;
+                                                timer = new System.Threading.Timer((obj) =>
+                                                {
+                                                    byte[] buff = { 0x67 };
+                                                    byte[] cmd = bglib.BLECommandATTClientAttributeWrite(tempDevice.connectionIndex, tempCharacteristic.handle, buff);
+                                                    SendCommandToBGLib(port, cmd);
+                                                    timer.Dispose();
+                                                }, null, 500, System.Threading.Timeout.Infinite);
+                                            }
+                                        }
+                                        if (tempCharacteristic.UUID.SequenceEqual(SylvacDataCharTXUUID))
+                                        {
+                                            byte[] cmd = bglib.BLECommandATTClientWriteCommand(e.connection, tempCharacteristic.handle, new byte[] { 0x4F, 0x55, 0x54, 0x31, 0x0D });
+                                            SendCommandToBGLib(port, cmd);
+                                        }
+                                        if (tempCharacteristic.UUID.SequenceEqual(SoundMeterControlCharUUID))
+                                        {
+                                            byte[] cmd = bglib.BLECommandATTClientWriteCommand(e.connection, tempCharacteristic.handle, new byte[] { 0xD5,0xFC , 0x11, 0x0D });
+                                            SendCommandToBGLib(port, cmd);
+                                        }
                                     }
                                 }
+
                             }
                         }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BLEGetConnectionLimit()
-        {
-            //query the BLE stick to determine how many devices can simultaneously connect
-            try
-            {
-                byte[] queryData = bglib.BLECommandSystemGetConnections();
-                SendCommandToBGLib(port, queryData);
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        GAPScanResponse ParseScanResponse(byte[] data)
-        {
-            //parses the response from a GAP scan (initial advertisement), for device name and service UUIDs
-            try
-            {
-                GAPScanResponse gsr = new GAPScanResponse();
-                int index = 0;
-
-                while (index < data.Length)
-                {
-                    int tempLength = data[index];
-                    if (tempLength > 0)
-                    {
-                        byte tempTag = data[index + 1];
-
-                        if (tempTag == 9) //BLE long name
+                        else
                         {
-                            //get the device name
-                            String name = ConvertHex(PartialByteArrayToHexString(data, index + 2, index + tempLength));
-                            gsr.deviceName = name;
-                        }
-
-
-                        if (tempTag == 6) //service UUID, we don't want the standard ones
-                        {
-                            //get the service UUID
-                            gsr.UUID = new byte[(tempLength - 1)];
-                            Array.Copy(data, index + 2, gsr.UUID, 0, (tempLength - 1));
-                        }
-
-                        if (tempTag == 255) //manufacturer data
-                        {
-                            gsr.manufacturerData = new byte[(tempLength - 1)];
-                            Array.Copy(data, index + 2, gsr.manufacturerData, 0, (tempLength - 1));
+                            tempDevice.services.Clear();
+                            byte[] cmd = bglib.BLECommandATTClientReadByGroupType(e.connection, 0x0001, 0xFFFF, new byte[] { 0x00, 0x28 });
+                            SendCommandToBGLib(port, cmd);
                         }
                     }
-                    index += (tempLength + 1);
                 }
-
-                return gsr;
             }
             catch (Exception ex)
             {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return null;
+                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new StackTrace().GetFrame(0).GetMethod().Name, true, true);
             }
         }
 
-        void BPLogUpdateEndTime(BLEDevice tempDevice)
+        public void SetTimer()
         {
-            //updates the device using the class variable for the host's current time in seconds (for looping logging mode such as the BP2 and BPhalo)
+            Timer _timer = new Timer();
+            _timer.Elapsed += new ElapsedEventHandler(OnCommandTimerElapsed);
+            _timer.Interval = new TimeSpan(0, 0, 0, 0, 50).TotalMilliseconds;
+            _timer.Enabled = true;
+        }
+
+        private void OnCommandTimerElapsed(object source, ElapsedEventArgs e)
+        {
+            ExecuteCommand();
+        }
+
+        public void ExecuteCommand()
+        {
             try
             {
-                if (tempDevice.bpLogStatus == 0 && tempDevice.bpLogDataLength > 0 && tempDevice.bpLogEndTime == 0) //device is not logging, but not empty, and did not manually restart end time
+                CommandBuffer nextCommand = null;
+                commands.TryDequeue(out nextCommand);
+                if (nextCommand != null)
                 {
-                    DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    //calculate the current unix time
-                    double temp = (DateTime.UtcNow - epoch).TotalSeconds;
-
-                    if (tempDevice.bpLogRecordMode == 0 && tempDevice.bpLogDataLength == tempDevice.bpLogDataLengthLimit) //overwrite enabled, but overflowed so it is offset
-                    {
-                        double sampleInterval = tempDevice.BPLogInterval;
-                        temp = tempDevice.bpLogStartTime + (tempDevice.bpLogDataLength * sampleInterval);
-                    }
-
-                    //convert the current unix time to bytes (as nRF uses little-endian)
-                    byte[] time = BitConverter.GetBytes(temp);
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //use pressure if it is BP2/BP2w
-                    {
-                        BLEWriteToDevice(bleDevices.IndexOf(tempDevice), BMDPressureDataLogEndTimeCharUUID, time);
-                    }
-                    else
-                    {
-                        BLEWriteToDevice(bleDevices.IndexOf(tempDevice), BMDDataLogEndTimeCharUUID, time);
-                    }
-
-                    tempDevice.bpLogEndTime = temp;
+                    bglib.SendCommand(port, nextCommand.Cmd);
+                    commandsExecuted++;
                 }
             }
             catch (Exception ex)
             {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
+                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new StackTrace().GetFrame(0).GetMethod().Name, true, true);
             }
         }
+		
+        static bool CommandsExecuting = false;
 
-        public void BPLogSetStartTime(int deviceIndex)
+        public ushort SendCommandToBGLib(SerialPort port, byte[] cmd)
         {
-            //updates the device using the class variable for the host's current time in seconds (for resetting start time in all modes)
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    //calculate the current unix time
-                    double temp = (DateTime.UtcNow - epoch).TotalSeconds;
-                    //convert the current unix time to bytes (as nRF uses little-endian)
-                    byte[] time = BitConverter.GetBytes(temp);
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //BP2/BP2w
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogStartTimeCharUUID, time);
-                    }
-                    else
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogStartTimeCharUUID, time);
-                    }
-
-                    tempDevice.bpLogStartTime = temp;
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
+            commands.Enqueue(new CommandBuffer() { Cmd = cmd });
+            commandsAdded++;
+            return 0;
         }
-
-        public void BPLogUpdateDataLength(int deviceIndex)
-        {
-            //queries the selected BP logging device to get the current amount of logged data
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR"))
-                    {
-                        BLEReadCharacteristic(deviceIndex, BMDPressureDataLogDataLengthCharUUID);
-                    }
-                    else
-                    {
-                        BLEReadCharacteristic(deviceIndex, BMDDataLogDataLengthCharUUID);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogUpdateLogStatus(int deviceIndex)
-        {
-            //queries the selected BP logging device to get the current status (i.e idle, logging, full, interrupted, corrupt)
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR"))
-                    {
-                        BLEReadCharacteristic(deviceIndex, BMDPressureDataLogStatusCharUUID);
-                    }
-                    else
-                    {
-                        BLEReadCharacteristic(deviceIndex, BMDDataLogStatusCharUUID);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogClearData(int deviceIndex)
-        {
-            //sends the command to clear any logged data on the device
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.bpLogRawData = new List<int>(); //clear any existing buffered data
-
-                    byte[] clearData = { 0x04 };
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //clear pressure data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogControlCharUUID, clearData);
-                    }
-                    else //clear legacy data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogControlCharUUID, clearData);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogStartLogging(int deviceIndex)
-        {
-            //sends the command to start logging on the device, based on the latest configuration
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.bpLogRawData = new List<int>(); //clear any existing buffered data
-
-                    byte[] startData = { 0x01 };
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //start logging pressure data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogControlCharUUID, startData);
-                    }
-                    else //start logging legacy data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogControlCharUUID, startData);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogStopLogging(int deviceIndex)
-        {
-            //sends the command to stop logging on the device
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.bpLogRawData = new List<int>(); //clear any existing buffered data
-
-                    byte[] stopData = { 0x02 };
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //stop logging pressure data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogControlCharUUID, stopData);
-                    }
-                    else //stop logging legacy data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogControlCharUUID, stopData);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogRequestData(int deviceIndex)
-        {
-            //sends the command to retrieve the entire logged data buffer, from time index zero to the end
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.bpLogRawData = new List<int>(); //clear any existing buffered data
-
-                    byte[] requestData = { 0x03 };
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR")) //request pressure data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogControlCharUUID, requestData);
-                    }
-                    else //request legacy data
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogControlCharUUID, requestData);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogResetEndTime(int deviceIndex)
-        {
-            //clears out and resets the device end time
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    byte[] resetData = new byte[8];
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR"))
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogEndTimeCharUUID, resetData);
-                    }
-                    else
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogEndTimeCharUUID, resetData);
-                    }
-
-                    tempDevice.bpLogEndTime = 0;
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogResetRawDataList(int deviceIndex)
-        {
-            //clears the class variable for the buffered raw logged data
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.bpLogRawData.Clear();
-                    tempDevice.bmdLogRawData.Clear();
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogUpdatePasscode(int deviceIndex, Int16 passcode, byte isEnabled)
-        {
-            //sets the device's logging passcode and whether or not it is required
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    Int16[] tempPasscode = new Int16[] { passcode };
-                    byte[] passcodeBytes = new byte[2];
-                    Buffer.BlockCopy(tempPasscode, 0, passcodeBytes, 0, 2);
-                    byte[] passcodeData = { isEnabled, passcodeBytes[0], passcodeBytes[1] };
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR"))
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogPasscodeCharUUID, passcodeData);
-                        BLEReadCharacteristic(deviceIndex, BMDPressureDataLogPasscodeCharUUID);
-                    }
-                    else
-                    {
-                        BLEWriteToDevice(deviceIndex, BMDDataLogPasscodeCharUUID, passcodeData);
-                        BLEReadCharacteristic(deviceIndex, BMDDataLogPasscodeCharUUID);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void BPLogUpdateConfig(int deviceIndex, byte newDataRate, byte newRecordType, byte newRecordMode)
-        {
-            //sets the device's logging data rate, data recording style, and logging time for overflow
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-
-                    if (tempDevice.deviceModel.Contains("BP2-") || tempDevice.deviceModel.Contains("BPLR"))
-                    {
-                        byte[] configData = { newDataRate, newRecordType, newRecordMode };
-                        BLEWriteToDevice(deviceIndex, BMDPressureDataLogConfigCharUUID, configData);
-                        BLEReadCharacteristic(deviceIndex, BMDPressureDataLogConfigCharUUID);
-                    }
-                    else
-                    {
-                        byte[] configData = { newDataRate, newRecordMode };
-                        BLEWriteToDevice(deviceIndex, BMDDataLogConfigCharUUID, configData);
-                        BLEReadCharacteristic(deviceIndex, BMDDataLogConfigCharUUID);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void VibeSenseRequestData(int deviceIndex)
-        {
-            //sends the command to retrieve the latest measured vibration packet
-            try
-            {
-                byte[] requestData = { 0x01 };
-                BLEWriteToDevice(deviceIndex, VibeSenseControlCharUUID, requestData);
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void VibeSenseResetRawDataList(int deviceIndex)
-        {
-            //clears the data in the FFT buffer
-            try
-            {
-                if (deviceIndex < bleDevices.Count)
-                {
-                    BLEDevice tempDevice = bleDevices[deviceIndex];
-                    tempDevice.fft.rawData.Clear();
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        private static bool IsDigitsOnly(string str)
-        {
-            //checks to see if the supplied string only contains digits
-            try
-            {
-                foreach (char c in str)
-                {
-                    if (c < '0' || c > '9')
-                        return false;
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return false;
-            }
-        }
-
-        public string ByteArrayToHexString(byte[] ba) //this converts a complete byte array to a hex string
-        {
-            try
-            {
-                StringBuilder hex = new StringBuilder(ba.Length * 2);
-                foreach (byte b in ba)
-                    hex.AppendFormat("{0:x2} ", b);
-                return hex.ToString();
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return "";
-            }
-
-        }
-
-        public static byte[] StrToByteArray(String str)
-        {
-            try
-            {
-                str = str.Replace(" ", "");
-
-                byte[] ba = new byte[str.Length / 2];
-
-                for (int i = 0; i < str.Length; i = i + 2)
-                {
-                    ba[i / 2] = Convert.ToByte(str.Substring(i, 2), 16);
-                }
-                return ba;
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return null;
-            }
-
-        }
-
-        public string PartialByteArrayToHexString(byte[] ba, int startIndex, int endIndex) //this converts part of a byte array to a hex string (used for getting a string from received data)
-        {
-            try
-            {
-                StringBuilder hex = new StringBuilder((endIndex - startIndex + 1) * 2);
-                for (int i = startIndex; i <= endIndex; i++)
-                {
-                    byte b = ba[i];
-                    hex.AppendFormat("{0:x2} ", b);
-                }
-                return hex.ToString();
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return null;
-            }
-
-        }
-
-        public static string ConvertHex(String hexString)
-        {
-            try
-            {
-                hexString = hexString.Replace("00", ""); //bandaid fix for nullbytes, does not permit 0x00 as a valid character (used for getting a string from received data)
-                hexString = hexString.Replace(" ", "");
-
-                try
-                {
-                    string ascii = string.Empty;
-
-                    for (int i = 0; i < hexString.Length; i += 2)
-                    {
-                        String hs = string.Empty;
-
-                        hs = hexString.Substring(i, 2);
-                        if (hs != "00")
-                        {
-                            uint decval = System.Convert.ToUInt32(hs, 16);
-                            char character = System.Convert.ToChar(decval);
-                            ascii += character;
-                        }
-
-                    }
-
-                    return ascii;
-                }
-                catch (Exception)
-                {
-
-                }
-
-                return string.Empty;
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-                return null;
-            }
-
-        }
-
-        public void SetupComPort()
-        {
-            //initializes the COM port with a callback function for received data events 
-            try
-            {
-                port.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        private void DataReceivedHandler(object sender, SerialDataReceivedEventArgs e)
-        {
-            //describes how to handle data through the COM port
-            try
-            {
-                SerialPort sp = (SerialPort)sender;
-
-                int numBytes = sp.BytesToRead;
-                byte[] buffer = new byte[numBytes];
-
-                sp.Read(buffer, 0, numBytes);
-
-                //puts each read byte (from a more generic handler) into BGLib, which then parses the data and uses a callback function when it has been decoded
-                for (int i = 0; i < buffer.Length; i++)
-                {
-                    bglib.Parse(buffer[i]);
-                }
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
-        public void SetupBGLibCallbacks()
-        {
-            //prepares the bglib interface with various callback functions, such as when events happen 
-            try
-            {
-                bglib.BLEEventGAPScanResponse += new ScanResponseEventHandler(GAPScanResponseEvent);
-                bglib.BLEEventConnectionStatus += new StatusEventHandler(ConnectionStatusEvent);
-                bglib.BLEEventATTClientGroupFound += new Bluegiga.BLE.Events.ATTClient.GroupFoundEventHandler(ATTClientGroupFoundEvent);
-                bglib.BLEEventATTClientFindInformationFound += new Bluegiga.BLE.Events.ATTClient.FindInformationFoundEventHandler(ATTClientFindInformationFoundEvent);
-                bglib.BLEEventATTClientProcedureCompleted += new Bluegiga.BLE.Events.ATTClient.ProcedureCompletedEventHandler(ATTClientProcedureCompletedEvent);
-                bglib.BLEEventATTClientAttributeValue += new Bluegiga.BLE.Events.ATTClient.AttributeValueEventHandler(ATTClientAttributeValueEvent);
-                bglib.BLEEventConnectionDisconnected += new DisconnectedEventHandler(DisconnectedStatusEvent);
-                bglib.BLEResponseConnectionGetRssi += new Bluegiga.BLE.Responses.Connection.GetRssiEventHandler(UpdatedRSSIEvent);
-                bglib.BLEResponseSystemGetConnections += new Bluegiga.BLE.Responses.System.GetConnectionsEventHandler(UpdatedConnectionLimitEvent);
-            }
-            catch (Exception ex)
-            {
-                HandleException.FoundException(ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name);
-            }
-        }
-
     }
 }
