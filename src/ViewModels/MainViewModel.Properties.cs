@@ -969,19 +969,19 @@ namespace Ixviro.ViewModels
                     }
                     else if (_MeasurementTreeSelection is Models.GaugeRecord)
                     {
-                        Models.GaugeRecord _GaugeRecord = _MeasurementTreeSelection as Models.GaugeRecord;
-                        _GaugeRecord.Name = _GaugeRecord.Name.Replace("(", "").Replace(")", "");
+                        Models.GaugeRecord gaugeRecord = _MeasurementTreeSelection as Models.GaugeRecord;
+                        gaugeRecord.Name = gaugeRecord.Name.Replace("(", "").Replace(")", "");
                     }
 
                     OnPropertyChanged("MeasurementTreeSelection");
 
                     if (MeasurementTreeSelection is Models.GaugeRecord)
                     {
-                        Models.GaugeRecord _GaugeRecord = MeasurementTreeSelection as Models.GaugeRecord;
+                        Models.GaugeRecord gaugeRecord = MeasurementTreeSelection as Models.GaugeRecord;
 
                         UIServices.SetBusyState();
-                        SelectedGaugeRecord = Models.GaugeRecord.GetById(_GaugeRecord);
-                        SelectedGaugeRecord.Name = _GaugeRecord.Name;
+                        SelectedGaugeRecord = Models.GaugeRecord.GetById(gaugeRecord);
+                        SelectedGaugeRecord.Name = gaugeRecord.Name;
                         SelectedGauge = null;
 
                     }
