@@ -1,12 +1,10 @@
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
-using Ixviro.Properties;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
 using Windows_BLE;
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
@@ -14,7 +12,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using System.Security.Principal;
 using System.Reflection;
 
 namespace Ixviro.ViewModels
