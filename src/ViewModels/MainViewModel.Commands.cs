@@ -457,7 +457,7 @@ namespace Ixviro.ViewModels
 
         #endregion SelectPlotInNewCommand
 
-        #region SelectStaticPlotInNewCommand
+        #region SelectPlotFromMeasurementCommand
 
         private ICommand _SelectPlotFromMeasurementCommand;
 
@@ -474,7 +474,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion SelectStaticPlotInNewCommand
+        #endregion SelectPlotFromMeasurementCommand
 
         #region ShowHideRecordingSummaryCommand
 
@@ -530,7 +530,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion BackBackFromSavingCommand
+        #endregion BackFromSavingCommand
 
         #region AddPlantCommand
 
@@ -626,7 +626,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion SelectMeasurementViewInNewCommand
+        #endregion SelectEditMeasurementsFromNewCommand
 
         #region SelectEditMeasurementsFromViewCommand
 
@@ -1098,7 +1098,7 @@ namespace Ixviro.ViewModels
 
         #region All command functions
 
-        #region ExecuteSearchComPortCommand
+        #region Dongle and device commands
 
         private void ExecuteScanDevicesCommand(object p)
         {
@@ -1299,7 +1299,7 @@ namespace Ixviro.ViewModels
                 HandleException.FoundException(ex, MethodBase.GetCurrentMethod().DeclaringType.FullName, new StackTrace().GetFrame(0).GetMethod().Name, true, true);
             }
         }
-        #endregion ExecuteSearchComPortCommand
+        #endregion Dongle and device commands
         #endregion All command functions
     }
 }
