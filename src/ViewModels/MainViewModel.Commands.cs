@@ -1287,11 +1287,11 @@ namespace Ixviro.ViewModels
 
                 bleDevices.Remove(device);
 
-                var run = GaugeRecord.Gauges.FirstOrDefault(x => x.BLEDevice is not null && x.BLEDevice.deviceAddress == device.deviceAddress);
+                var gauge = GaugeRecord.Gauges.FirstOrDefault(x => x.BLEDevice is not null && x.BLEDevice.deviceAddress == device.deviceAddress);
 
-                if (run is not null)
+                if (gauge is not null)
                 {
-                    ExecuteRemoveGaugeCommand(run);
+                    ExecuteRemoveGaugeCommand(gauge);
                 }
             }
             catch (Exception ex)
