@@ -95,12 +95,12 @@ namespace Ixviro.ViewModels
                 saveFileDialog.RestoreDirectory = true;
                 if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    bool p_KeepEditable = true;
+                    bool isReadonly = true;
                     if (WPFCustomYesNoMessageBox.CustomYesNoMessageBox.Show($"Would you like to keep dashboard editable after import?", "Keep editable", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        p_KeepEditable = false;
+                        isReadonly = false;
                     }
-                    ExportDashboardLayoutToFile(saveFileDialog.FileName, p_KeepEditable);
+                    ExportDashboardLayoutToFile(saveFileDialog.FileName, isReadonly);
                     CurrentDashboardLayoutFileLocation = saveFileDialog.FileName;
                     
                 }
