@@ -253,7 +253,7 @@ namespace Ixviro.ViewModels
                             var caption = port.Caption;
                             if (caption.Contains("Bluegiga"))
                             {
-                                bool tryPort = false;
+                                bool portInUse = false;
                                 try
                                 {
                                     testPort.BaudRate = 115200;
@@ -264,11 +264,11 @@ namespace Ixviro.ViewModels
                                 }
                                 catch
                                 {
-                                    tryPort = true;
+                                    portInUse = true;
                                     MessageBox.Show("This port is already in use, please select another one.", "Error", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
 
-                                if (!tryPort)
+                                if (!portInUse)
                                 {
                                     tempCom.port = testPort;
                                     tempCom.SetupComPort();
