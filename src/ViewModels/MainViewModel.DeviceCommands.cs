@@ -219,28 +219,28 @@ namespace Ixviro.ViewModels
                     RealArgumentScaleType = ScaleType.Numerical;
                     RealPlotCrosshairLabel = SelectedRealPlotYGauge.DisplayGaugeName + ": {A}; Reading: {V:N5}";
 
-                    Gauge LongestGaugeGaugeDetail = null;
+                    Gauge shortestGauge = null;
 
                     foreach (Gauge gauge in GaugeRecord.Gauges)
                     {
                         if (gauge.IsRealPlotSelected == true)
                         {
-                            if (LongestGaugeGaugeDetail == null || gauge.GaugeDetails.Count < LongestGaugeGaugeDetail.GaugeDetails.Count)
+                            if (shortestGauge == null || gauge.GaugeDetails.Count < shortestGauge.GaugeDetails.Count)
                             {
-                                LongestGaugeGaugeDetail = gauge;
+                                shortestGauge = gauge;
                             }
                         }
                     }
 
-                    if (LongestGaugeGaugeDetail != null && SelectedRealPlotYGauge != null)
+                    if (shortestGauge != null && SelectedRealPlotYGauge != null)
                     {
-                        if (SelectedRealPlotYGauge.GaugeDetails.Count < LongestGaugeGaugeDetail.GaugeDetails.Count)
+                        if (SelectedRealPlotYGauge.GaugeDetails.Count < shortestGauge.GaugeDetails.Count)
                         {
-                            LongestGaugeGaugeDetail = SelectedRealPlotYGauge;
+                            shortestGauge = SelectedRealPlotYGauge;
                         }
                     }
 
-                    if (LongestGaugeGaugeDetail != null)
+                    if (shortestGauge != null)
                     {
                         foreach (Gauge gauge in GaugeRecord.Gauges)
                         {
@@ -249,7 +249,7 @@ namespace Ixviro.ViewModels
                                 XYGraphLegend xYGraphLegend = new XYGraphLegend() { LegendName = gauge.GaugeName };
                                 xYGraphLegend.XYGraphPoints = new ObservableCollection<XYGraphPoint>();
 
-                                for (int i = LongestGaugeGaugeDetail.GaugeDetails.Count - 1; i >= 0; i--)
+                                for (int i = shortestGauge.GaugeDetails.Count - 1; i >= 0; i--)
                                 {
                                     GaugeDetail GaugeDetail = gauge.GaugeDetails[i];
                                     XYGraphPoint xYGraphPoint = new XYGraphPoint();
@@ -349,28 +349,28 @@ namespace Ixviro.ViewModels
                 {
                     ArgumentScaleType = ScaleType.Numerical;
 
-                    Gauge LongestGaugeGaugeDetail = null;
+                    Gauge shortestGauge = null;
 
                     foreach (Gauge gauge in SelectedGaugeRecord?.Gauges)
                     {
                         if (gauge.IsSelected == true)
                         {
-                            if (LongestGaugeGaugeDetail == null || gauge.GaugeDetails.Count < LongestGaugeGaugeDetail.GaugeDetails.Count)
+                            if (shortestGauge == null || gauge.GaugeDetails.Count < shortestGauge.GaugeDetails.Count)
                             {
-                                LongestGaugeGaugeDetail = gauge;
+                                shortestGauge = gauge;
                             }
                         }
                     }
 
-                    if (LongestGaugeGaugeDetail != null && SelectedPlotYGauge != null)
+                    if (shortestGauge != null && SelectedPlotYGauge != null)
                     {
-                        if (SelectedPlotYGauge.GaugeDetails.Count < LongestGaugeGaugeDetail.GaugeDetails.Count)
+                        if (SelectedPlotYGauge.GaugeDetails.Count < shortestGauge.GaugeDetails.Count)
                         {
-                            LongestGaugeGaugeDetail = SelectedPlotYGauge;
+                            shortestGauge = SelectedPlotYGauge;
                         }
                     }
 
-                    if (LongestGaugeGaugeDetail != null)
+                    if (shortestGauge != null)
                     {
                         foreach (Gauge gauge in SelectedGaugeRecord?.Gauges)
                         {
@@ -379,7 +379,7 @@ namespace Ixviro.ViewModels
                                 XYGraphLegend xYGraphLegend = new XYGraphLegend() { LegendName = gauge.GaugeName };
                                 xYGraphLegend.XYGraphPoints = new ObservableCollection<XYGraphPoint>();
 
-                                for (int i = LongestGaugeGaugeDetail.GaugeDetails.Count - 1; i >= 0; i--)
+                                for (int i = shortestGauge.GaugeDetails.Count - 1; i >= 0; i--)
                                 {
                                     GaugeDetail GaugeDetail = gauge.GaugeDetails[i];
                                     XYGraphPoint xYGraphPoint = new XYGraphPoint();
