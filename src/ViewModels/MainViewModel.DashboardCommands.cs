@@ -1,85 +1,26 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Management;
-using System.Media;
-using System.Net.Http;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
-using System.Security.Principal;
-using System.Threading;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using System.Windows.Media;
-using System.Xml.Linq;
-using System.Xml.Serialization;
-using System.Runtime.InteropServices.ComTypes;
-using Newtonsoft.Json;
-using Firebase.Database;
-using Firebase.Database.Query;
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
 using Ixviro.Views;
 using Windows_BLE;
-using WindowsInput;
-using WindowsInput.Native;
-using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using System.Net.Http.Headers;
-using System.Windows.Media.Effects;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using WPFCustomMessageBox;
-using static Ixviro.Common.Globals;
-using FontAwesome.WPF;
 using Cryptlex;
 using GalaSoft.MvvmLight.Messaging;
 using Stripe;
-using System.Windows.Media.TextFormatting;
 using MessageBox = WPFCustomMessageBox.CustomMessageBox;
-using MsgBoxButton = System.Windows.MessageBoxButton;
-using MsgBoxImage = System.Windows.MessageBoxImage;
-using MsgBoxResult = System.Windows.MessageBoxResult;
-using Button = System.Windows.Controls.Button;
-using Color = System.Windows.Media.Color;
-using ComboBox = System.Windows.Controls.ComboBox;
-using Panel = System.Windows.Controls.Panel;
-using Point = System.Windows.Point;
-using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using SelectionChangedEventArgs = System.Windows.Controls.SelectionChangedEventArgs;
-using CheckBox = System.Windows.Controls.CheckBox;
-using PointF = System.Drawing.PointF;
-using GroupBox = System.Windows.Controls.GroupBox;
-using Rectangle = System.Windows.Shapes.Rectangle;
-using DataFormats = System.Windows.DataFormats;
-using DragEventArgs = System.Windows.DragEventArgs;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
-using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
-using TabControl = System.Windows.Controls.TabControl;
-using TextBox = System.Windows.Controls.TextBox;
-using Binding = System.Windows.Data.Binding;
-using GroupItem = System.Windows.Controls.GroupItem;
-using IDeserializationCallback = System.Runtime.Serialization.IDeserializationCallback;
-using Line = System.Windows.Shapes.Line;
-using ManagementObject = System.Management.ManagementObject;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxResult = System.Windows.MessageBoxResult;
-using NumericUpDown = System.Windows.Forms.NumericUpDown;
-using ProgressBar = System.Windows.Controls.ProgressBar;
-using Screen = System.Windows.Forms.Screen;
-using TextAlignment = System.Windows.TextAlignment;
-using Timer = System.Threading.Timer;
-using DevExpress.Xpf.Charts;
 using Ixviro.SoftwareLog;
-using Application = System.Windows.Application;
 
 namespace Ixviro.ViewModels
 {
@@ -95,12 +36,12 @@ namespace Ixviro.ViewModels
                 saveFileDialog.RestoreDirectory = true;
                 if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    bool p_KeepEditable = true;
+                    bool isReadonly = true;
                     if (WPFCustomYesNoMessageBox.CustomYesNoMessageBox.Show($"Would you like to keep dashboard editable after import?", "Keep editable", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        p_KeepEditable = false;
+                        isReadonly = false;
                     }
-                    ExportDashboardLayoutToFile(saveFileDialog.FileName, p_KeepEditable);
+                    ExportDashboardLayoutToFile(saveFileDialog.FileName, isReadonly);
                     CurrentDashboardLayoutFileLocation = saveFileDialog.FileName;
                     
                 }
@@ -253,7 +194,7 @@ namespace Ixviro.ViewModels
                             var caption = port.Caption;
                             if (caption.Contains("Bluegiga"))
                             {
-                                bool tryPort = false;
+                                bool portInUse = false;
                                 try
                                 {
                                     testPort.BaudRate = 115200;
@@ -264,11 +205,11 @@ namespace Ixviro.ViewModels
                                 }
                                 catch
                                 {
-                                    tryPort = true;
+                                    portInUse = true;
                                     MessageBox.Show("This port is already in use, please select another one.", "Error", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
 
-                                if (!tryPort)
+                                if (!portInUse)
                                 {
                                     tempCom.port = testPort;
                                     tempCom.SetupComPort();
