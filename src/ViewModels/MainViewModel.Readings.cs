@@ -1,39 +1,23 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.Entity;
-using System.Deployment.Application;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
-using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Threading;
-using WindowsInput;
 using Cryptlex;
 using WindowsInput.Native;
-using Firebase.Database;
-using Microsoft.Win32;
 using Ixviro.Common;
 using Ixviro.DataContext;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
-using Newtonsoft.Json;
 using Windows_BLE;
-using static Ixviro.Common.Globals;
-using Path = System.IO.Path;
 using Ixviro.Converters;
-using System.Windows.Media.Media3D;
-using Color = System.Windows.Media.Color;
 
 namespace Ixviro.ViewModels
 {
