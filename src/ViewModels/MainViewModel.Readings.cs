@@ -32,8 +32,6 @@ namespace Ixviro.ViewModels
             {
                 System.Windows.Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
                 {
-                    var timeNow = DateTime.Now;
-
                     Gauge pressedGauge = GaugeRecord.Gauges.Where(x => x.BLEDevice != null && x.BLEDevice.pressed == 1)?.FirstOrDefault();
 
                     if (pressedGauge == null)
@@ -786,8 +784,6 @@ namespace Ixviro.ViewModels
             {
                 BLEManager bleManager = GetBLEManagerByTag(ManagerTag);
                 var bleDevice = bleManager.bleDevices[DeviceIndex];
-
-                double[] times = bleDevice.fft.times;
 
                 VibeSenseData VibeSenseData = new VibeSenseData()
                 {
