@@ -629,9 +629,9 @@ namespace Ixviro.ViewModels
                     {
                         try
                         {
-                            FormScanWPF ibluetootheWPF = new FormScanWPF(this);
-                            ibluetootheWPF.deviceNameList = bleManager.deviceNameList;
-                            ibluetootheWPF.ShowDialog();
+                            FormScanWPF formScan = new FormScanWPF(this);
+                            formScan.deviceNameList = bleManager.deviceNameList;
+                            formScan.ShowDialog();
                         }
                         catch (Exception ex)
                         {
