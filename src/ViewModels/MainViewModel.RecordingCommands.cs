@@ -1,12 +1,10 @@
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Win32;
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Diagnostics;
@@ -15,7 +13,6 @@ using System.Reflection;
 using System.Threading;
 using WPFCustomMessageBox;
 using System.Windows;
-using System.Windows.Threading;
 using Windows_BLE;
 
 namespace Ixviro.ViewModels
