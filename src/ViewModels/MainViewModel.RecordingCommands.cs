@@ -294,16 +294,16 @@ namespace Ixviro.ViewModels
             {
                 int exportedFilesCount = 0;
 
-                ObservableCollection<Gauge> gaugeRecords = null;
+                ObservableCollection<Gauge> gauges = null;
 
                 // Get data reference from chart or data selected from "MeasurementViewControl"
                 if (p != null)
                 {
-                    gaugeRecords = (ObservableCollection<Gauge>)p;
+                    gauges = (ObservableCollection<Gauge>)p;
                 }
                 else
                 {
-                    gaugeRecords = GaugeRecord.Gauges;
+                    gauges = GaugeRecord.Gauges;
                 }
 
                 // If selected tree item is a record file or tab selected is record-new then export data of one file only.
