@@ -439,7 +439,7 @@ namespace Ixviro.ViewModels
                         return;
                     }
 
-                    if (CustomMessageBox.Show("Are you sure you want to remove " + (p as Gauge).GaugeName + " from dashboard?", "Remove panel", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                    if (CustomMessageBox.Show("Are you sure you want to remove " + gauge.GaugeName + " from dashboard?", "Remove panel", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                     {
                         return;
                     }
