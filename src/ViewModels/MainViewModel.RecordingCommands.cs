@@ -80,11 +80,11 @@ namespace Ixviro.ViewModels
                     gaugeRecord.Machine = SelectedMachine;
                     foreach (DataLogReading dataLog in DataLogs.ToList())
                     {
-                        pressureGauge.AddReading((float)dataLog.PressureReading.Value, dataLog.TimeStampDate, true);
+                        pressureGauge.AddReading(dataLog.PressureReading.Value, dataLog.TimeStampDate, true);
 
                         if (dataLog.TemperatureReading.HasValue)
                         {
-                            temperatureGauge.AddReading((float)dataLog.TemperatureReading.Value, dataLog.TimeStampDate, true);
+                            temperatureGauge.AddReading(dataLog.TemperatureReading.Value, dataLog.TimeStampDate, true);
                         }
                     }
 
