@@ -1,12 +1,10 @@
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Win32;
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Diagnostics;
@@ -15,7 +13,6 @@ using System.Reflection;
 using System.Threading;
 using WPFCustomMessageBox;
 using System.Windows;
-using System.Windows.Threading;
 using Windows_BLE;
 
 namespace Ixviro.ViewModels
@@ -83,11 +80,11 @@ namespace Ixviro.ViewModels
                     gaugeRecord.Machine = SelectedMachine;
                     foreach (DataLogReading dataLog in DataLogs.ToList())
                     {
-                        pressureGauge.AddReading((float)dataLog.PressureReading.Value, dataLog.TimeStampDate, true);
+                        pressureGauge.AddReading(dataLog.PressureReading.Value, dataLog.TimeStampDate, true);
 
                         if (dataLog.TemperatureReading.HasValue)
                         {
-                            temperatureGauge.AddReading((float)dataLog.TemperatureReading.Value, dataLog.TimeStampDate, true);
+                            temperatureGauge.AddReading(dataLog.TemperatureReading.Value, dataLog.TimeStampDate, true);
                         }
                     }
 
@@ -297,16 +294,16 @@ namespace Ixviro.ViewModels
             {
                 int exportedFilesCount = 0;
 
-                ObservableCollection<Gauge> gaugeRecords = null;
+                ObservableCollection<Gauge> gauges = null;
 
                 // Get data reference from chart or data selected from "MeasurementViewControl"
                 if (p != null)
                 {
-                    gaugeRecords = (ObservableCollection<Gauge>)p;
+                    gauges = (ObservableCollection<Gauge>)p;
                 }
                 else
                 {
-                    gaugeRecords = GaugeRecord.Gauges;
+                    gauges = GaugeRecord.Gauges;
                 }
 
                 // If selected tree item is a record file or tab selected is record-new then export data of one file only.
@@ -442,7 +439,7 @@ namespace Ixviro.ViewModels
                         return;
                     }
 
-                    if (CustomMessageBox.Show("Are you sure you want to remove " + (p as Gauge).GaugeName + " from dashboard?", "Remove panel", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                    if (CustomMessageBox.Show("Are you sure you want to remove " + gauge.GaugeName + " from dashboard?", "Remove panel", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                     {
                         return;
                     }
