@@ -10,8 +10,6 @@ using System.IO;
 using QLicense;
 using DemoLicense;
 using Ixviro.SoftwareLog;
-using System.Collections.Concurrent;
-using static Windows_BLE.BLEManager;
 using Windows_BLE;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
@@ -20,17 +18,8 @@ using Ixviro.Common;
 using Ixviro.Views;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Interop;
-using System.Drawing.Imaging;
-using System.Timers;
-using Ixviro.Common.MyExtensions;
-using Newtonsoft.Json;
-using WindowsInput;
-using WindowsInput.Native;
 using System.Management;
 using Ixviro.Helpers;
-using Microsoft.Win32;
-using System.Diagnostics.Tracing;
 
 namespace Ixviro.ViewModels
 {
