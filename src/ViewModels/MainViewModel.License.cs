@@ -287,28 +287,28 @@ namespace Ixviro.ViewModels
                 switch (gauge.ReadingIndex)
                 {
                     case ReadingIndexEnum.Zero:
-                        var gauge1 = bleDevices[i];
-                        gauge1.isZeroed = p_ZeroValue;
+                        var device1 = bleDevices[i];
+                        device1.isZeroed = p_ZeroValue;
                         if (!p_ZeroValue)
                         {
-                            gauge1.readingRef = 0f;
+                            device1.readingRef = 0f;
                         }
                         else
                         {
-                            gauge1.readingRef = gauge1.readingOriginal;
-                            Console.WriteLine(gauge1.reading);
+                            device1.readingRef = device1.readingOriginal;
+                            Console.WriteLine(device1.reading);
                         }
                         break;
                     case ReadingIndexEnum.One:
-                        var gauge2 = bleDevices[i];
-                        gauge2.isZeroed1 = p_ZeroValue;
+                        var device2 = bleDevices[i];
+                        device2.isZeroed1 = p_ZeroValue;
                         if (!p_ZeroValue)
                         {
-                            gauge2.readingRef1 = 0f;
+                            device2.readingRef1 = 0f;
                         }
                         else
                         {
-                            gauge2.readingRef1 = gauge2.readingOriginal1;
+                            device2.readingRef1 = device2.readingOriginal1;
                         }
                         break;
                     default:
