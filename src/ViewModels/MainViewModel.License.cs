@@ -323,7 +323,7 @@ namespace Ixviro.ViewModels
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                 {
-                    var m = GetBLEManagerByTag(ManagerTag);
+                    GetBLEManagerByTag(ManagerTag);
                 }));
             }
             catch (Exception e)
