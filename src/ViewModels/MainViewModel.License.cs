@@ -366,7 +366,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #region 1.3.62
+        #region Export Trigger, Dashboard Export and Software Update
 
         private void KListener_KeyDown(object sender, Ownskit.Utils.RawKeyEventArgs args)
         {
