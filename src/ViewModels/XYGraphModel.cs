@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-using Ixviro.Common;
 using System.Collections.ObjectModel;
 
 namespace Ixviro.ViewModels
