@@ -4,7 +4,6 @@ using Ixviro.SoftwareLog;
 using Ixviro.Views;
 using Ixviro.Wrappers;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
@@ -13,8 +12,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Windows_BLE;
-using WPFCustomMessageBox;
 
 namespace Ixviro.ViewModels
 {
