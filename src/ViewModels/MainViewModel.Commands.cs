@@ -1,12 +1,10 @@
 using Ixviro.Common;
 using Ixviro.Helpers;
 using Ixviro.Models;
-using Ixviro.Properties;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
 using Windows_BLE;
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
@@ -14,7 +12,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using System.Security.Principal;
 using System.Reflection;
 
 namespace Ixviro.ViewModels
@@ -460,7 +457,7 @@ namespace Ixviro.ViewModels
 
         #endregion SelectPlotInNewCommand
 
-        #region SelectStaticPlotInNewCommand
+        #region SelectPlotFromMeasurementCommand
 
         private ICommand _SelectPlotFromMeasurementCommand;
 
@@ -477,7 +474,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion SelectStaticPlotInNewCommand
+        #endregion SelectPlotFromMeasurementCommand
 
         #region ShowHideRecordingSummaryCommand
 
@@ -533,7 +530,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion BackBackFromSavingCommand
+        #endregion BackFromSavingCommand
 
         #region AddPlantCommand
 
@@ -629,7 +626,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #endregion SelectMeasurementViewInNewCommand
+        #endregion SelectEditMeasurementsFromNewCommand
 
         #region SelectEditMeasurementsFromViewCommand
 
@@ -1101,7 +1098,7 @@ namespace Ixviro.ViewModels
 
         #region All command functions
 
-        #region ExecuteSearchComPortCommand
+        #region Dongle and device commands
 
         private void ExecuteScanDevicesCommand(object p)
         {
@@ -1290,11 +1287,11 @@ namespace Ixviro.ViewModels
 
                 bleDevices.Remove(device);
 
-                var run = GaugeRecord.Gauges.FirstOrDefault(x => x.BLEDevice is not null && x.BLEDevice.deviceAddress == device.deviceAddress);
+                var gauge = GaugeRecord.Gauges.FirstOrDefault(x => x.BLEDevice is not null && x.BLEDevice.deviceAddress == device.deviceAddress);
 
-                if (run is not null)
+                if (gauge is not null)
                 {
-                    ExecuteRemoveGaugeCommand(run);
+                    ExecuteRemoveGaugeCommand(gauge);
                 }
             }
             catch (Exception ex)
@@ -1302,7 +1299,7 @@ namespace Ixviro.ViewModels
                 HandleException.FoundException(ex, MethodBase.GetCurrentMethod().DeclaringType.FullName, new StackTrace().GetFrame(0).GetMethod().Name, true, true);
             }
         }
-        #endregion ExecuteSearchComPortCommand
+        #endregion Dongle and device commands
         #endregion All command functions
     }
 }

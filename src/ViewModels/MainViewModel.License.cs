@@ -10,8 +10,6 @@ using System.IO;
 using QLicense;
 using DemoLicense;
 using Ixviro.SoftwareLog;
-using System.Collections.Concurrent;
-using static Windows_BLE.BLEManager;
 using Windows_BLE;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
@@ -20,17 +18,8 @@ using Ixviro.Common;
 using Ixviro.Views;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Interop;
-using System.Drawing.Imaging;
-using System.Timers;
-using Ixviro.Common.MyExtensions;
-using Newtonsoft.Json;
-using WindowsInput;
-using WindowsInput.Native;
 using System.Management;
 using Ixviro.Helpers;
-using Microsoft.Win32;
-using System.Diagnostics.Tracing;
 
 namespace Ixviro.ViewModels
 {
@@ -298,28 +287,28 @@ namespace Ixviro.ViewModels
                 switch (gauge.ReadingIndex)
                 {
                     case ReadingIndexEnum.Zero:
-                        var gauge1 = bleDevices[i];
-                        gauge1.isZeroed = p_ZeroValue;
+                        var device1 = bleDevices[i];
+                        device1.isZeroed = p_ZeroValue;
                         if (!p_ZeroValue)
                         {
-                            gauge1.readingRef = 0f;
+                            device1.readingRef = 0f;
                         }
                         else
                         {
-                            gauge1.readingRef = gauge1.readingOriginal;
-                            Console.WriteLine(gauge1.reading);
+                            device1.readingRef = device1.readingOriginal;
+                            Console.WriteLine(device1.reading);
                         }
                         break;
                     case ReadingIndexEnum.One:
-                        var gauge2 = bleDevices[i];
-                        gauge2.isZeroed1 = p_ZeroValue;
+                        var device2 = bleDevices[i];
+                        device2.isZeroed1 = p_ZeroValue;
                         if (!p_ZeroValue)
                         {
-                            gauge2.readingRef1 = 0f;
+                            device2.readingRef1 = 0f;
                         }
                         else
                         {
-                            gauge2.readingRef1 = gauge2.readingOriginal1;
+                            device2.readingRef1 = device2.readingOriginal1;
                         }
                         break;
                     default:
@@ -334,7 +323,7 @@ namespace Ixviro.ViewModels
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                 {
-                    var m = GetBLEManagerByTag(ManagerTag);
+                    GetBLEManagerByTag(ManagerTag);
                 }));
             }
             catch (Exception e)
@@ -377,7 +366,7 @@ namespace Ixviro.ViewModels
             }
         }
 
-        #region 1.3.62
+        #region Export Trigger, Dashboard Export and Software Update
 
         private void KListener_KeyDown(object sender, Ownskit.Utils.RawKeyEventArgs args)
         {

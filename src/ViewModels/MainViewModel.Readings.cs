@@ -1,39 +1,23 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.Entity;
-using System.Deployment.Application;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
-using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Threading;
-using WindowsInput;
 using Cryptlex;
 using WindowsInput.Native;
-using Firebase.Database;
-using Microsoft.Win32;
 using Ixviro.Common;
 using Ixviro.DataContext;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 using Ixviro.Views;
-using Newtonsoft.Json;
 using Windows_BLE;
-using static Ixviro.Common.Globals;
-using Path = System.IO.Path;
 using Ixviro.Converters;
-using System.Windows.Media.Media3D;
-using Color = System.Windows.Media.Color;
 
 namespace Ixviro.ViewModels
 {
@@ -48,8 +32,6 @@ namespace Ixviro.ViewModels
             {
                 System.Windows.Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
                 {
-                    var timeNow = DateTime.Now;
-
                     Gauge pressedGauge = GaugeRecord.Gauges.Where(x => x.BLEDevice != null && x.BLEDevice.pressed == 1)?.FirstOrDefault();
 
                     if (pressedGauge == null)
@@ -647,9 +629,9 @@ namespace Ixviro.ViewModels
                     {
                         try
                         {
-                            FormScanWPF ibluetootheWPF = new FormScanWPF(this);
-                            ibluetootheWPF.deviceNameList = bleManager.deviceNameList;
-                            ibluetootheWPF.ShowDialog();
+                            FormScanWPF formScan = new FormScanWPF(this);
+                            formScan.deviceNameList = bleManager.deviceNameList;
+                            formScan.ShowDialog();
                         }
                         catch (Exception ex)
                         {
@@ -802,8 +784,6 @@ namespace Ixviro.ViewModels
             {
                 BLEManager bleManager = GetBLEManagerByTag(ManagerTag);
                 var bleDevice = bleManager.bleDevices[DeviceIndex];
-
-                double[] times = bleDevice.fft.times;
 
                 VibeSenseData VibeSenseData = new VibeSenseData()
                 {
