@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Collections.ObjectModel;
-using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Ixviro.Common;
 using Ixviro.Common.MyExtensions;
 using Ixviro.DataContext;
 namespace Ixviro.Models
 {
-    using Common;
     using Newtonsoft.Json;
-    using SoftwareLog;
-    using System.Reflection;
     using System.Threading.Tasks;
     using Windows_BLE;
     public class Gauge : BindableBase
