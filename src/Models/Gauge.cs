@@ -1232,7 +1232,6 @@ namespace Ixviro.Models
         DispatcherTimer realTimeGraphTimer = new DispatcherTimer(DispatcherPriority.Normal);
         public void SetInitials(bool IsRecording)
         {
-            var l_Unit = BLEDevice.unit;
             var l_Reading = BLEDevice.reading;
             var l_ReadingType = "";
             Unit = BLEDevice.unit;
