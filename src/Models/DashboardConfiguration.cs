@@ -1,6 +1,4 @@
 using Ixviro.Common;
-using Newtonsoft.Json;
-using System;
 
 namespace Ixviro.Models
 {

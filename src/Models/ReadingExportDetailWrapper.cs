@@ -1,6 +1,3 @@
-using Ixviro.Common;
-using Newtonsoft.Json;
-
 namespace Ixviro.Models
 {
     public class ReadingExportDetailWrapper

@@ -1,6 +1,4 @@
 using Ixviro.Common;
-using Ixviro.Models;
-using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace Ixviro.Models
