@@ -48,7 +48,7 @@ namespace Ixviro.Models
 
         public static ObservableCollection<GaugeColorPalette> Get()
         {
-            ObservableCollection<GaugeColorPalette> gaugeColorPalettes = new ObservableCollection<GaugeColorPalette>()
+            return new ObservableCollection<GaugeColorPalette>()
             {
                 new GaugeColorPalette() {Id = 0,Name= "Transparent", Code="#00FFFFFF" },
                 new GaugeColorPalette() {Id = 1,Name= "Red", Code="#FF0000" },
@@ -62,7 +62,6 @@ namespace Ixviro.Models
                 new GaugeColorPalette() {Id = 9,Name= "Pink", Code="#FF00FF" },
                 new GaugeColorPalette() {Id = 10, Name="Purple", Code="#7F00FF" }
             };
-            return gaugeColorPalettes;
         }
 
         public override string ToString()

@@ -114,8 +114,7 @@ namespace Ixviro.Models
             {
                 var query = db.GaugeRecords.Include(x => x.Machine);
                 query = query.Include("Machine.Plant");
-                var data = query.ToList().ToObservableCollection();
-                return data;
+                return query.ToList().ToObservableCollection();
             }
         }
 
@@ -245,8 +244,7 @@ namespace Ixviro.Models
                 try
                 {
                     string l_JsonString = File.ReadAllText(p_FilePath);
-                    var l_GaugeRecord = JsonConvert.DeserializeObject<DashboardConfiguration>(l_JsonString);
-                    return l_GaugeRecord;
+                    return JsonConvert.DeserializeObject<DashboardConfiguration>(l_JsonString);
                 }
                 catch (Exception ex)
                 {
@@ -326,8 +324,7 @@ namespace Ixviro.Models
             {
                 try
                 {
-                    string l_JsonString = File.ReadAllText(BasePath + p_FileName + ".txt");
-                    return l_JsonString;
+                    return File.ReadAllText(BasePath + p_FileName + ".txt");
                 }
                 catch (Exception ex)
                 {
