@@ -231,10 +231,10 @@ namespace Ixviro.Models
             }
         }
 
-        public static void ExportDashboardLayout(string p_FilePath, DashboardConfiguration p_GaugeRecord)
+        public static void ExportDashboardLayout(string p_FilePath, DashboardConfiguration p_DashboardConfiguration)
         {
             using (StreamWriter writer = new StreamWriter(p_FilePath))
-                writer.Write(p_GaugeRecord.SerializedObject());
+                writer.Write(p_DashboardConfiguration.SerializedObject());
         }
 
         public static DashboardConfiguration ImportDashboardLayout(string p_FilePath)
@@ -413,8 +413,8 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 var data = db.GaugeRecords;
-                var l_DataCount = data.Where(x => x.Id != Id && x.Machine.Id == MachineId && x.Name.Trim() == Name.Trim()).ToList();
-                var l_Count = l_DataCount.Count();
+                var l_SameNameRecords = data.Where(x => x.Id != Id && x.Machine.Id == MachineId && x.Name.Trim() == Name.Trim()).ToList();
+                var l_Count = l_SameNameRecords.Count();
                 {
                     if (l_Count > 0)
                         l_Message += "Record already exists with this name";
