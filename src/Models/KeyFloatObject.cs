@@ -52,22 +52,22 @@ namespace Ixviro.Models
         }
         public sealed override bool Equals(Object obj)
         {
-            KeyFloatObject keyValueObj = obj as KeyFloatObject;
-            if (Object.ReferenceEquals(keyValueObj, null)) return false;
-            return keyValueObj.Equals(this);
+            KeyFloatObject keyFloatObj = obj as KeyFloatObject;
+            if (Object.ReferenceEquals(keyFloatObj, null)) return false;
+            return keyFloatObj.Equals(this);
         }
         public override int GetHashCode()
         {
             return Value.GetHashCode();
         }
 
-        public static bool operator ==(KeyFloatObject BluetoothSetting1, KeyFloatObject BluetoothSetting2)
+        public static bool operator ==(KeyFloatObject left, KeyFloatObject right)
         {
-            return Object.Equals(BluetoothSetting1, BluetoothSetting2);
+            return Object.Equals(left, right);
         }
-        public static bool operator !=(KeyFloatObject BluetoothSetting1, KeyFloatObject BluetoothSetting2)
+        public static bool operator !=(KeyFloatObject left, KeyFloatObject right)
         {
-            return !(BluetoothSetting1 == BluetoothSetting2);
+            return !(left == right);
         }
     }
 }

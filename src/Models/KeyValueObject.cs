@@ -61,13 +61,13 @@ namespace Ixviro.Models
             return Value.GetHashCode();
         }
 
-        public static bool operator ==(KeyValueObject BluetoothSetting1, KeyValueObject BluetoothSetting2)
+        public static bool operator ==(KeyValueObject left, KeyValueObject right)
         {
-            return Object.Equals(BluetoothSetting1, BluetoothSetting2);
+            return Object.Equals(left, right);
         }
-        public static bool operator !=(KeyValueObject BluetoothSetting1, KeyValueObject BluetoothSetting2)
+        public static bool operator !=(KeyValueObject left, KeyValueObject right)
         {
-            return !(BluetoothSetting1 == BluetoothSetting2);
+            return !(left == right);
         }
     }
 }
