@@ -1,11 +1,7 @@
 using Ixviro.Common;
 using Ixviro.DataContext;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel.DataAnnotations.Schema;
-using System.ComponentModel.DataAnnotations;
-using System.Data.Entity;
 using System.Linq;
 
 namespace Ixviro.Models

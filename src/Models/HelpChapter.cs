@@ -1,6 +1,4 @@
 using Ixviro.Common;
-using System;
-using System.ComponentModel.DataAnnotations;
 
 namespace Ixviro.Models
 {

@@ -1,7 +1,5 @@
 using Ixviro.Common;
-using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel.DataAnnotations;
 
 namespace Ixviro.Models
 {

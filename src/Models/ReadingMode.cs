@@ -1,7 +1,6 @@
 using Ixviro.Common;
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel.DataAnnotations;
 
 namespace Ixviro.Models
 {

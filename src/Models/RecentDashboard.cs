@@ -1,7 +1,6 @@
 using Ixviro.Common;
 using Ixviro.DataContext;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using Ixviro.Common;
-using Ixviro.Models;
 
 namespace Ixviro.Models
 {
