@@ -97,8 +97,7 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 var query = db.Machines.Include(x => x.Plant).Include(x => x.GaugeRecords);
-                var data = query.ToList().ToObservableCollection();
-                return data;
+                return query.ToList().ToObservableCollection();
             }
         }
 
@@ -164,8 +163,8 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 var data = db.Machines;
-                var l_DataCount = data.Where(x => x.Id != Id && x.PlantId == Plant.Id && x.Name.Trim() == Name.Trim()).ToList();
-                var l_Count = l_DataCount.Count();
+                var l_SameNameMachines = data.Where(x => x.Id != Id && x.PlantId == Plant.Id && x.Name.Trim() == Name.Trim()).ToList();
+                var l_Count = l_SameNameMachines.Count();
                 if (Id == 0)
                 {
                     if (l_Count > 0)
