@@ -114,8 +114,7 @@ namespace Ixviro.Models
             {
                 var query = db.GaugeRecords.Include(x => x.Machine);
                 query = query.Include("Machine.Plant");
-                var data = query.ToList().ToObservableCollection();
-                return data;
+                return query.ToList().ToObservableCollection();
             }
         }
 
@@ -232,10 +231,10 @@ namespace Ixviro.Models
             }
         }
 
-        public static void ExportDashboardLayout(string p_FilePath, DashboardConfiguration p_GaugeRecord)
+        public static void ExportDashboardLayout(string p_FilePath, DashboardConfiguration p_DashboardConfiguration)
         {
             using (StreamWriter writer = new StreamWriter(p_FilePath))
-                writer.Write(p_GaugeRecord.SerializedObject());
+                writer.Write(p_DashboardConfiguration.SerializedObject());
         }
 
         public static DashboardConfiguration ImportDashboardLayout(string p_FilePath)
@@ -245,8 +244,7 @@ namespace Ixviro.Models
                 try
                 {
                     string l_JsonString = File.ReadAllText(p_FilePath);
-                    var l_GaugeRecord = JsonConvert.DeserializeObject<DashboardConfiguration>(l_JsonString);
-                    return l_GaugeRecord;
+                    return JsonConvert.DeserializeObject<DashboardConfiguration>(l_JsonString);
                 }
                 catch (Exception ex)
                 {
@@ -326,8 +324,7 @@ namespace Ixviro.Models
             {
                 try
                 {
-                    string l_JsonString = File.ReadAllText(BasePath + p_FileName + ".txt");
-                    return l_JsonString;
+                    return File.ReadAllText(BasePath + p_FileName + ".txt");
                 }
                 catch (Exception ex)
                 {
@@ -416,8 +413,8 @@ namespace Ixviro.Models
             using (var db = new SqlServerCeContext())
             {
                 var data = db.GaugeRecords;
-                var l_DataCount = data.Where(x => x.Id != Id && x.Machine.Id == MachineId && x.Name.Trim() == Name.Trim()).ToList();
-                var l_Count = l_DataCount.Count();
+                var l_SameNameRecords = data.Where(x => x.Id != Id && x.Machine.Id == MachineId && x.Name.Trim() == Name.Trim()).ToList();
+                var l_Count = l_SameNameRecords.Count();
                 {
                     if (l_Count > 0)
                         l_Message += "Record already exists with this name";
