@@ -1,9 +1,7 @@
 using Ixviro.Common;
-using Ixviro.Properties;
 using Ixviro.Views;
 using System.Diagnostics;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace Ixviro.Controls
 {
