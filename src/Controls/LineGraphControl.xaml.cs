@@ -290,7 +290,7 @@ namespace Ixviro.Controls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
 
-            var diagram = (DevExpress.Xpf.Charts.XYDiagram2D)chHourlySale.Diagram;
+            var diagram = (DevExpress.Xpf.Charts.XYDiagram2D)chReadings.Diagram;
             diagram.AxisX.ActualVisualRange.SetAuto();
             diagram.AxisY.ActualVisualRange.SetAuto();
 
@@ -298,16 +298,16 @@ namespace Ixviro.Controls
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            var LineGraphControlsetThreshholdView = new SetThreshholdView();
-            LineGraphControlsetThreshholdView.Gauge = this.ControlGauge.DeepCopy();
+            var setThreshholdView = new SetThreshholdView();
+            setThreshholdView.Gauge = this.ControlGauge.DeepCopy();
 
-            LineGraphControlsetThreshholdView.ShowDialog();
+            setThreshholdView.ShowDialog();
 
-            if (LineGraphControlsetThreshholdView.IsSaved)
+            if (setThreshholdView.IsSaved)
             {
-                ControlGauge.UpperLimit = LineGraphControlsetThreshholdView.Gauge.UpperLimit;
-                ControlGauge.LowerLimit = LineGraphControlsetThreshholdView.Gauge.LowerLimit;
-                ControlGauge.IsLimitEnabled = LineGraphControlsetThreshholdView.Gauge.IsLimitEnabled;
+                ControlGauge.UpperLimit = setThreshholdView.Gauge.UpperLimit;
+                ControlGauge.LowerLimit = setThreshholdView.Gauge.LowerLimit;
+                ControlGauge.IsLimitEnabled = setThreshholdView.Gauge.IsLimitEnabled;
 
                 if(ControlSelectedGaugeRecord != null)
                 {
