@@ -162,7 +162,7 @@ namespace Ixviro.Controls
             (this.Content as FrameworkElement).DataContext = this;
             ControlIsPlotClearVisible = true;
 
-            ((INotifyCollectionChanged)lstGaugeDetails.Items).CollectionChanged += mListBox_CollectionChanged;
+            ((INotifyCollectionChanged)lstGaugeDetails.Items).CollectionChanged += LstGaugeDetails_CollectionChanged;
         }
 
         private void BtnThreashhold_Click(object sender, RoutedEventArgs e)
@@ -198,7 +198,7 @@ namespace Ixviro.Controls
             }
         }
 
-        void mListBox_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        void LstGaugeDetails_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Scroll to end if new items were added
             if (DateTime.Now.Subtract(LastScroll).TotalMilliseconds > 80)
