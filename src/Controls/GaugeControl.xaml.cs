@@ -202,7 +202,7 @@ namespace Ixviro.Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            GaugeCanvas.PreviewMouseMove += MouseMove;
+            GaugeCanvas.PreviewMouseMove += GaugeCanvas_PreviewMouseMove;
         }
 
         private void UserControl_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -210,7 +210,7 @@ namespace Ixviro.Controls
 
         }
 
-        private void MouseMove(object sender, MouseEventArgs e)
+        private void GaugeCanvas_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (!ControlIsDashboardEditable) return;
             if (!ControlGauge.IsCustomPanel) return;
