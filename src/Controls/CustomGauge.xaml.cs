@@ -143,7 +143,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.DialValue - midVal);
+                float angle = (180 / netVal) * (this.DialValue - midVal);
 
                 if (DialValue <= DialMin)
                 {
@@ -155,7 +155,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
@@ -226,7 +226,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.RangeMinValue - midVal);
+                float angle = (180 / netVal) * (this.RangeMinValue - midVal);
 
                 if (RangeMinValue <= DialMin)
                 {
@@ -238,7 +238,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
@@ -280,7 +280,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.RangeMaxValue - midVal);
+                float angle = (180 / netVal) * (this.RangeMaxValue - midVal);
 
                 if (RangeMaxValue <= DialMin)
                 {
@@ -292,7 +292,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
