@@ -122,9 +122,9 @@ namespace Ixviro.Controls
 
                         int i = 0;
 
-                        foreach (GaugeDetail test in ControlGauge.GaugeDetails)
+                        foreach (GaugeDetail detail in ControlGauge.GaugeDetails)
                         {
-                            samples.Add(test);
+                            samples.Add(detail);
                             i++;
                         }
 
