@@ -1,6 +1,4 @@
-using Bugsnag.Clients;
 using System;
-using System.Configuration;
 using System.Reflection;
 using System.Data.Entity;
 using System.Diagnostics;
@@ -9,13 +7,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
 using Ixviro.DataContext;
-using Ixviro.Migrations;
 using Ixviro.SoftwareLog;
 using System.Deployment.Application;
 using Ixviro.Common;
-using System.Windows.Threading;
-using WPFCustomMessageBox;
-using System.Runtime;
 
 namespace Ixviro
 {
