@@ -114,7 +114,6 @@ namespace Ixviro
             GaugeCanvas.PreviewMouseMove += MouseMove;
 
             var width = this.canvasScroll.ActualWidth;
-            var height = this.canvasScroll.ActualHeight;
 
             viewModel.FreeformCanvasWidth = width - 50;
         }
