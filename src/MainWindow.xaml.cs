@@ -227,14 +227,14 @@ namespace Ixviro
                     {    
                         double w = FirstResizeXPos + e.GetPosition(GaugeCanvas).X - GaugeLeftPosition;
                         if(w > 0)
-                            ((MovingObject as FrameworkElement) as Control).Width = w;
+                            (MovingObject as Control).Width = w;
                         double h = FirstResizeYPos + e.GetPosition(GaugeCanvas).Y - GaugeTopPosition;
                         if (h > 0)
-                            ((MovingObject as FrameworkElement) as Control).Height = h;
+                            (MovingObject as Control).Height = h;
                     }
                     else if(IsMoveMode)
                     {
-                        var gauge = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge;
+                        var gauge = (MovingObject as GaugeControl).ControlGauge;
                         gauge.LeftPosition = e.GetPosition(GaugeCanvas).X - FirstXPos;
                         gauge.TopPosition = e.GetPosition(GaugeCanvas).Y - FirstYPos;
                     }
@@ -392,8 +392,8 @@ namespace Ixviro
         private void GaugeControl_ResizePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IsResizeMode = true;
-            GaugeLeftPosition = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge.LeftPosition;
-            GaugeTopPosition = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge.TopPosition;
+            GaugeLeftPosition = (MovingObject as GaugeControl).ControlGauge.LeftPosition;
+            GaugeTopPosition = (MovingObject as GaugeControl).ControlGauge.TopPosition;
             FirstResizeXPos = e.GetPosition(sender as Control).X;
             FirstResizeYPos = e.GetPosition(sender as Control).Y;
         }
@@ -401,7 +401,7 @@ namespace Ixviro
         private void GaugeControl_MovePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IsMoveMode = true;
-            var gauge = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge;
+            var gauge = (MovingObject as GaugeControl).ControlGauge;
             Globals.MainViewModel.SelectedGauge = gauge;
         }
 
