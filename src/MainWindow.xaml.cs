@@ -1,29 +1,17 @@
-using Microsoft.Win32;
 using Ixviro.ViewModels;
 using System;
 using System.Linq;
-using System.Management;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Drawing.Imaging;
 using Ixviro.Common;
-using System.Windows.Automation.Peers;
 using Ixviro.Models;
 using System.Windows.Threading;
-using Gauge = Ixviro.Models.Gauge;
 using Ixviro.Helpers;
-using DevExpress;
 using DevExpress.Xpf.Charts;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using System.ComponentModel;
-using WPFCustomMessageBox;
-using Error = WPFCustomMessageBox.CustomMessageBox;
-using System.Windows.Media.Effects;
-using System.Net.NetworkInformation;
 using Ixviro.Controls;
 using MessageBox = WPFCustomMessageBox.CustomMessageBox;
 
@@ -126,7 +114,6 @@ namespace Ixviro
             GaugeCanvas.PreviewMouseMove += MouseMove;
 
             var width = this.canvasScroll.ActualWidth;
-            var height = this.canvasScroll.ActualHeight;
 
             viewModel.FreeformCanvasWidth = width - 50;
         }
@@ -240,14 +227,14 @@ namespace Ixviro
                     {    
                         double w = FirstResizeXPos + e.GetPosition(GaugeCanvas).X - GaugeLeftPosition;
                         if(w > 0)
-                            ((MovingObject as FrameworkElement) as Control).Width = w;
+                            (MovingObject as Control).Width = w;
                         double h = FirstResizeYPos + e.GetPosition(GaugeCanvas).Y - GaugeTopPosition;
                         if (h > 0)
-                            ((MovingObject as FrameworkElement) as Control).Height = h;
+                            (MovingObject as Control).Height = h;
                     }
                     else if(IsMoveMode)
                     {
-                        var gauge = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge;
+                        var gauge = (MovingObject as GaugeControl).ControlGauge;
                         gauge.LeftPosition = e.GetPosition(GaugeCanvas).X - FirstXPos;
                         gauge.TopPosition = e.GetPosition(GaugeCanvas).Y - FirstYPos;
                     }
@@ -405,8 +392,8 @@ namespace Ixviro
         private void GaugeControl_ResizePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IsResizeMode = true;
-            GaugeLeftPosition = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge.LeftPosition;
-            GaugeTopPosition = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge.TopPosition;
+            GaugeLeftPosition = (MovingObject as GaugeControl).ControlGauge.LeftPosition;
+            GaugeTopPosition = (MovingObject as GaugeControl).ControlGauge.TopPosition;
             FirstResizeXPos = e.GetPosition(sender as Control).X;
             FirstResizeYPos = e.GetPosition(sender as Control).Y;
         }
@@ -414,7 +401,7 @@ namespace Ixviro
         private void GaugeControl_MovePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IsMoveMode = true;
-            var gauge = ((MovingObject as FrameworkElement) as GaugeControl).ControlGauge;
+            var gauge = (MovingObject as GaugeControl).ControlGauge;
             Globals.MainViewModel.SelectedGauge = gauge;
         }
 
