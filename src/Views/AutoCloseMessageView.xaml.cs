@@ -2,7 +2,6 @@ using Ixviro.SoftwareLog;
 using System;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Threading;
 
 namespace Ixviro.Views

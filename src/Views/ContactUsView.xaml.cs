@@ -1,13 +1,7 @@
 using System;
-using System.Security.Cryptography;
 using System.Windows;
 using System.ComponentModel;
 
-using Ixviro.Models;
-
-using Ixviro.Common;
-using System.Windows.Threading;
-using System.Windows.Interop;
 using System.Windows.Input;
 
 

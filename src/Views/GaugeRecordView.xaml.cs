@@ -4,7 +4,6 @@ using Ixviro.SoftwareLog;
 using System;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace Ixviro.Views

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Input;
 using Ixviro.Models;
 using Ixviro.SoftwareLog;
 

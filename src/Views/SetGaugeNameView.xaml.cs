@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Windows;
 using System.ComponentModel;
 
 using Ixviro.Models;
 
-using Ixviro.Common;
-using System.Windows.Threading;
-using System.Windows.Interop;
 using System.Windows.Input;
 
 

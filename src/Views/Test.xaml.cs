@@ -1,13 +1,4 @@
-using System.Security.Cryptography;
 using System.Windows;
-using System.Windows.Controls;
-
-
-
-using Ixviro.Models;
-using Ixviro.Common;
-using System.Windows.Threading;
-using System.Windows.Interop;
 
 
 namespace Ixviro.Views

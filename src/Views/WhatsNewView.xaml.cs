@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Ixviro.SoftwareLog;
 
 namespace Ixviro.Views
 {
