@@ -151,8 +151,8 @@ namespace Ixviro.Views
 
         private void PasswordBox_KeyDown(object sender, KeyEventArgs e)
         {
-            var prsb = sender as PasswordBox;
-            if (prsb.Password.Length >= 4)
+            var passwordBox = sender as PasswordBox;
+            if (passwordBox.Password.Length >= 4)
             {
                 e.Handled = true;
             }
