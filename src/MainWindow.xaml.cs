@@ -39,7 +39,7 @@ namespace Ixviro
         public MainWindow()
         {
             InitializeComponent();
-            ((System.Collections.Specialized.INotifyCollectionChanged)lstGauges.Items).CollectionChanged += mListBox_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)lstGauges.Items).CollectionChanged += LstGauges_CollectionChanged;
         }
 
         private void SetAutoScrollProperties()
@@ -60,7 +60,7 @@ namespace Ixviro
 
         private bool isAutoScrollNeeded = false;
 
-        private void mListBox_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void LstGauges_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             try
             {
