@@ -1,7 +1,5 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 using System.ComponentModel;
 
 namespace Ixviro.Controls
@@ -145,7 +143,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.DialValue - midVal);
+                float angle = (180 / netVal) * (this.DialValue - midVal);
 
                 if (DialValue <= DialMin)
                 {
@@ -157,7 +155,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
@@ -228,7 +226,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.RangeMinValue - midVal);
+                float angle = (180 / netVal) * (this.RangeMinValue - midVal);
 
                 if (RangeMinValue <= DialMin)
                 {
@@ -240,7 +238,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
@@ -282,7 +280,7 @@ namespace Ixviro.Controls
             {
                 float midVal = (this.DialMax + this.DialMin) / 2;
                 float netVal = this.DialMax - this.DialMin;
-                float formlVal = (180 / netVal) * (this.RangeMaxValue - midVal);
+                float angle = (180 / netVal) * (this.RangeMaxValue - midVal);
 
                 if (RangeMaxValue <= DialMin)
                 {
@@ -294,7 +292,7 @@ namespace Ixviro.Controls
                 }
                 else
                 {
-                    return formlVal;
+                    return angle;
                 }
             }
         }
