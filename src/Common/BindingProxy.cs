@@ -24,7 +24,7 @@ namespace Ixviro.Common
         {
             get
             {
-                return (object)GetValue(DataProperty);
+                return GetValue(DataProperty);
             }
             set { SetValue(DataProperty, value); }
         }
