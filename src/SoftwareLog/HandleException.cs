@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Windows;
 using System.IO;
-using Ixviro;
 using Ixviro.Common;
 
 namespace Ixviro.SoftwareLog
@@ -11,11 +9,11 @@ namespace Ixviro.SoftwareLog
     public static class HandleException
     {
         #region Common exception handler
-        public static void FoundException(this Exception p_EX, string p_ViewModel, string p_Method, bool p_ShowMessageBox = true, bool p_LogError = true)
+        public static void FoundException(this Exception p_EX, string p_Class, string p_Method, bool p_ShowMessageBox = true, bool p_LogError = true)
         {
             try
             {
-                WriteTextFile(p_ViewModel, p_Method, p_EX);
+                WriteTextFile(p_Class, p_Method, p_EX);
                 Bugsnag.Clients.WPFClient.NotifyAsync(p_EX);
             }
             catch
@@ -50,9 +48,7 @@ namespace Ixviro.SoftwareLog
                     l_FS.Close();
                 }
 
-                string l_FilePath = l_FilePath_Monthly;
-
-                File.AppendAllLines(l_FilePath, l_List);
+                File.AppendAllLines(l_FilePath_Monthly, l_List);
             }
             catch (Exception)
             {
