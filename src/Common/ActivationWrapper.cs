@@ -2,9 +2,6 @@ using DeviceId;
 using Ixviro.SoftwareLog;
 using System;
 using System.Diagnostics;
-using System.Linq;
-using System.Management;
-using System.Net.NetworkInformation;
 using System.Reflection;
 
 
