@@ -15,7 +15,7 @@ namespace Ixviro.Common
     public static class Globals
     {
         public delegate void MyEventHandler();
-        public delegate void DoubleEventHandler(float p_Value);
+        public delegate void FloatEventHandler(float p_Value);
         public delegate void GaugeChangedEventHandler(Gauge p_Gauge);
 
         private const string RegistryPath = @"Software\Ixviro";

@@ -976,7 +976,7 @@ namespace Ixviro.Models
                 }
             }
         }
-        public event Globals.DoubleEventHandler UpperRangeChanged;
+        public event Globals.FloatEventHandler UpperRangeChanged;
         private void UpperRange_Changed(float p_PreviousValue)
         {
             if (UpperRangeChanged != null)
@@ -1002,7 +1002,7 @@ namespace Ixviro.Models
                 }
             }
         }
-        public event Globals.DoubleEventHandler LowerRangeChanged;
+        public event Globals.FloatEventHandler LowerRangeChanged;
         private void LowerRange_Changed(float p_PreviousValue)
         {
             if (LowerRangeChanged != null)
